@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+[System.Serializable]
+public enum AppPlatform
+{
+    /// <summary>
+    /// Stored as integers, so new platforms go at the end to keep saved values valid.
+    /// </summary>
+    isPc = 0,
+    isMobile,
+    isVr,
+}

@@ -1,0 +1,31 @@
+using UnityEngine;
+
+[CreateAssetMenuAttribute(fileName = "FileManagersDataSO", menuName = "FileData/FileManagersDataSO")]
+public class FileManagersDataSO : ScriptableObject
+{
+
+    [HeaderAttribute("Build settings")]
+    public AppPlatform currentPlatform;
+
+    [Header("File Managers DATA SO")]
+    public DownloaderDataSO downloaderDataSO;
+    public SceneManagerDataSo sceneManagerDataSO;
+
+    public bool shouldNeverSleepEnabled = true;
+    public bool shouldRunInBackGroundEnabled = true;
+
+    [HeaderAttribute("Local Pagination")]
+    public int itemsPerPageForLocalVbooks = 16;
+
+    [HeaderAttribute("Tooltip data")]
+    public Vector3 offsetWorldSpace = new Vector3(0, -0.35f, 0);
+    public Vector3 offsetOverlaySpace = new Vector3(20, -100, 0);
+
+    [Header("Masking data file names")]
+    //Solo per il debug
+    public bool maskUrlFileName = true;
+    public bool maskLocalFileName = true;
+
+    [Header("Database data")]
+    public string databaseName = "secureDB.db";
+}

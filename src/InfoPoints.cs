@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// Information Point
+/// </summary>
+[Serializable]
+public class InfoPoints
+{
+    public string infoPointsPath;
+    public int indexInListInfoPoint;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Declares no members, so it adds nothing beyond MonoBehaviour.
+/// </summary>
+public class MyUnityEventWithParameters : MonoBehaviour 
+{
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Shared asset holding the last fetched page, read by both GetUserVBooksController and
+/// TokenValidationController.
+/// </summary>
+[CreateAssetMenu(fileName = "RemoteUserBooksData", menuName = "Vbooks/RemoteUserBooksData")]
+public class RemoteUserVbooksSO : ScriptableObject
+{
+    public RemoteUserVbooksData remoteUserVbooksData;
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members and nothing here reads it.
+/// </summary>
+public class UISettingsInitParams
+{
+
+}
