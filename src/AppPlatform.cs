@@ -7,7 +7,7 @@ public enum AppPlatform
     /// <summary>
     /// Stored as integers, so new platforms go at the end to keep saved values valid.
     /// </summary>
-    isPc = 0,
+    isPC = 0,
     isMobile,
     isVr,
 }

@@ -142,8 +142,8 @@ public class AudioManager : MonoBehaviour
 
     async Task<byte[]> DecryptFileMp3Async(string fileToDecryptPath)
     {
-        string key = KeyManager.GetDeoffuskedFileKey();
-        string iv = KeyManager.GetDeoffuskedFileIv();
+        byte[] key = KeyManager.GetDeoffuskedFileKey();
+        byte[] iv = KeyManager.GetDeoffuskedFileIv();
         
         // Decrypt in memory
         byte[] decryptedBytes = await FileDecryptor.DecryptFileToMemoryAsync(fileToDecryptPath, key, iv);

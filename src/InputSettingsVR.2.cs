@@ -274,7 +274,7 @@ public class InputSettingsVR : MonoBehaviour
         VRPresetPerController leftController = !vRPresetBlock.isInverted ? vrPresets.vrPreserLeft : vrPresets.vrPresetRight;
         // The shown description swaps the words "Right" and "Left" so the text matches the swapped
         // hands.
-        vRPresetBlock.descriptionText.text = !vRPresetBlock.isInverted ? vrPresets.namePreset : vrPresets.namePreset.SwapWords("Right", "Left");
+        vRPresetBlock.descriptionText.text = !vRPresetBlock.isInverted ? vrPresets.namePreset : StringUtilities.SwapWords(vrPresets.namePreset, "Right", "Left");
 
         //SETUP PER I CONTINUOUS TURN
 

@@ -89,7 +89,7 @@ public class LocalFileListGenerator : MonoBehaviour
 
         fileContentCanvasGroup = scrollViewContent.GetComponent<CanvasGroup>();
 
-        poolingSystem.InitializePool(buttonPrefab, scrollViewContent.transform, poolSize: 0);
+        poolingSystem.InitializePool(buttonPrefab, scrollViewContent.transform, initialSize: 0);
     }
 
     #endregion

@@ -5,7 +5,7 @@ using UnityEngine;
 /// TokenValidationController.
 /// </summary>
 [CreateAssetMenu(fileName = "RemoteUserBooksData", menuName = "Vbooks/RemoteUserBooksData")]
-public class RemoteUserVbooksSO : ScriptableObject
+public partial class RemoteUserVbooksSO : ScriptableObject
 {
     public RemoteUserVbooksData remoteUserVbooksData;
 }

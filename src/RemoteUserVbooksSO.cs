@@ -1,9 +1,9 @@
 using System.Collections.Generic;
+using Priralio.VBook;
 using UnityEngine;
 
-[CreateAssetMenu(fileName = "RemoteUserVbooksData", menuName = "RemoteLocalization/RemoteLocalizationAssetData")]
-public class RemoteUserVbooksSO : ScriptableObject
+public partial class RemoteUserVbooksSO : ScriptableObject
 {
-    public List<VBookData> remoteVbooks;
+    public List<VBookModel> remoteVbooks;
     public int currentIndexOfRemoteExtractedVbooks;
 }

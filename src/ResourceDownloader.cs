@@ -9,19 +9,6 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 
 /// <summary>
-/// The kind of failure raised while merging blocks. The download coroutine reads it to decide
-/// whether the final file and the temp blocks are deleted or kept.
-/// </summary>
-public enum MergeErrorType
-{
-    Permission,
-    IOError,
-    DirectoryNotFound,
-    PathTooLong,
-    Unexpected
-}
-
-/// <summary>
 /// Lists the user's remote vbooks and downloads one in byte-range blocks into a temp directory
 /// under persistentDataPath. The blocks can be resumed after a pause. They are then joined into the
 /// final file, the hash is checked and the book is recorded in the database. Only one download is
@@ -789,7 +776,7 @@ public class ResourceDownloader : MonoBehaviour
 
             if (vbookInDB == null)
             {
-                DatabaseManager.InsertVBook(id, jsonId, title, fileName, size, author, version, vbookCRC32, vbookFileSize, lastTimestamp, true);
+                DatabaseManager.InsertVBook(id, jsonId, title, fileName, size, author, version, vbookCRC32, vbookFileSize, lastTimestamp, true, 0);
             }
             else
             {

@@ -9,6 +9,10 @@ public enum TargetDevice
     None, VR, iOS, Android, Windows, Mac
 }
 
+/// <summary>
+/// The kind of failure raised while merging blocks. The download coroutine reads it to decide
+/// whether the final file and the temp blocks are deleted or kept.
+/// </summary>
 public enum MergeErrorType
 {
     None, IOError, Permission, PathTooLong, DirectoryNotFound, Unexpected
