@@ -151,7 +151,7 @@ public class LocalFileListGenerator : MonoBehaviour
             }
 
             // Find the text components within the newly instantiated button for displaying file info.
-            LocalFileButton localFileButton = fileButton.GetComponentInChildren<LocalFileButton>();
+            LocalFileButton localFileButton = fileButton.GetComponentInChildren<LocalFileButton>(true);
 
             // Reference to VboInitializer used to create things inside the main vbo
             localFileButton.vboInitializer = vboInitializer;

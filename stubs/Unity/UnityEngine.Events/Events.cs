@@ -92,7 +92,8 @@ namespace UnityEditor.Events
     {
         static Object Target(Delegate call) => call.Target as Object ?? throw new ArgumentException("A persistent call needs an object target: " + call.Method.Name);
 
-        public static void AddPersistentListener(UnityEventBase unityEvent, UnityAction call) => unityEvent.AddPersistent(Target(call), call.Method);
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call) => unityEvent.AddPersistent(Target(call), call.Method);
+        public static void AddVoidPersistentListener(UnityEventBase unityEvent, UnityAction call) => unityEvent.AddPersistent(Target(call), call.Method);
         public static void AddPersistentListener<T0>(UnityEvent<T0> unityEvent, UnityAction<T0> call) => unityEvent.AddPersistent(Target(call), call.Method);
         public static void AddObjectPersistentListener<T>(UnityEventBase unityEvent, UnityAction<T> call, T argument) where T : Object => unityEvent.AddPersistent(Target(call), call.Method, argument);
         public static void AddBoolPersistentListener(UnityEventBase unityEvent, UnityAction<bool> call, bool argument) => unityEvent.AddPersistent(Target(call), call.Method, argument);

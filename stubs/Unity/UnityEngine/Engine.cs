@@ -95,8 +95,8 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             if (c is MonoBehaviour b) behaviours.Add(b);
-            if (loading > 0) return;
             Serialization.FillDefaults(c, true);
+            if (loading > 0) return;
             if (c is MonoBehaviour mb && c.gameObject.activeInHierarchy) Wake(mb);
         }
 
