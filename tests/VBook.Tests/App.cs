@@ -70,9 +70,14 @@ public sealed class App : IDisposable
 
     public string Persistent => Application.persistentDataPath;
 
+    /// <summary>The book files kept in the data folder (their names are masked).</summary>
+    public string[] BookFiles => Directory.GetFiles(Persistent).Where(f => !f.EndsWith(".dot") && !f.EndsWith(".json")).ToArray();
+
+    /// <summary>Runs a player command; a command the UI refuses fails the test.</summary>
     public string Do(string command)
     {
         var output = Host.Execute(command);
+        Assert.False(output.StartsWith("no ") || output.Contains("not interactable") || output.StartsWith("unknown"), output);
         Host.Frame();
         return output;
     }
@@ -92,14 +97,19 @@ public sealed class App : IDisposable
         if (remember) Do("click RememberMeToggle");
         Do("click LoginButton");
         Until(() => GenericUtilities.isLoggedIn);
-        Until(() => Shown("RemoteBookButton") || Scene.Api.shouldHideRemotePaginationForVersion);
+        Until(() => Shown("RemoteBookButton") && RemoteReady || Scene.Api.shouldHideRemotePaginationForVersion);
     }
 
-    /// <summary>Downloads the n-th remote book of the page shown and waits for the result.</summary>
+    /// <summary>True once the remote list has its answer and takes clicks again.</summary>
+    public bool RemoteReady => Get<CanvasGroup>("RemoteContent").interactable && Get<CanvasGroup>("RemoteNavigation").interactable;
+
+    /// <summary>Downloads the n-th remote book of the page shown and waits for the result and the lists' refresh.</summary>
     public void Download(int n)
     {
+        Until(() => RemoteReady);
+        Get<TMP_Text>("DownloadMessage").text = "";
         Do($"click RemoteBookButton#{n}");
-        Until(() => Text("DownloadMessage") != "" && !Shown("ProgressBar"));
+        Until(() => Text("DownloadMessage") != "" && !Shown("ProgressBar") && RemoteReady);
     }
 
     public void Dispose()
