@@ -92,7 +92,7 @@ public class CanvasBackgroundHandler : MonoBehaviour
         if (currentButton == me.autoButton && me.resetButton.interactable)
         {
             me.resetButton.interactable = false;
-        } else if (!me.resetButton.interactable)
+        } else if (currentButton != me.autoButton && !me.resetButton.interactable)
         {
             me.resetButton.interactable = true;
         }
