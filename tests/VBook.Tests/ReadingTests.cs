@@ -18,7 +18,7 @@ public class ReadingTests
     readonly Service service;
     public ReadingTests(Service service) { this.service = service; }
 
-    static SceneManager Open(App app)
+    internal static SceneManager Open(App app)
     {
         var scene = app.Find("VbookManager").GetComponent<SceneManager>();
         var folder = Directory.CreateDirectory(Path.Combine(app.Persistent, "alice")).FullName;

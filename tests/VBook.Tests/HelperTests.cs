@@ -1,0 +1,193 @@
+using System;
+using System.IO;
+using System.Linq;
+using TMPro;
+using UnityEditor;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("app")]
+public class HelperTests
+{
+    readonly Service service;
+    public HelperTests(Service service) { this.service = service; }
+
+    [Fact]
+    public void ReadingPanelSwitchesToTheScreenAndBack()
+    {
+        using var app = new App(service);
+        var canvas = app.Get<Canvas>("WorldCanvas");
+        var rect = (RectTransform)canvas.transform;
+        Assert.Equal(app.Get<Camera>("MainCamera"), canvas.worldCamera);
+
+        app.Do("click CanvasModeButton");
+        Assert.Equal((RenderMode.ScreenSpaceOverlay, null, "CanvasOverlay"), (canvas.renderMode, canvas.worldCamera, app.Get<Image>("CanvasModeButton").sprite.name));
+        Assert.Equal(new Vector2(1200, 800), app.Get<CanvasScaler>("WorldCanvas").referenceResolution);
+        Assert.Equal(new Vector2(1920, 1080), rect.sizeDelta);
+
+        app.Do("click CanvasModeButton");
+        Assert.Equal((RenderMode.WorldSpace, app.Get<Camera>("MainCamera")), (canvas.renderMode, canvas.worldCamera));
+        Assert.Equal((new Vector3(0, 1.5f, 2), new Vector2(1200, 800)), (rect.position, rect.sizeDelta));
+    }
+
+    [Fact]
+    public void PasswordShowsAndHidesAndTheVrKeyboardFollows()
+    {
+        using var app = new App(service, "vr");
+        app.Do("click LibraryButton");
+        app.Do("type PasswordField secret");
+        Assert.Contains("PasswordField: [******]", app.Do("show LoginPanel"));
+        app.Do("click ShowPasswordButton");
+        Assert.Contains("PasswordField: [secret]", app.Do("show LoginPanel"));
+        Assert.Equal(TMP_InputField.ContentType.Standard, app.Get<TMP_InputField>("VRKeyboardField").contentType);
+        app.Do("click ShowPasswordButton");
+        Assert.Equal(TMP_InputField.ContentType.Password, app.Get<TMP_InputField>("VRKeyboardField").contentType);
+    }
+
+    [Fact]
+    public void HelpLinkOpensOnlyOnlineAndAfterConfirmation()
+    {
+        using var app = new App(service);
+        var output = new StringWriter();
+        var console = Console.Out;
+        Console.SetOut(output);
+        try
+        {
+            app.Do("offline on");
+            app.Do("click HelpButton");
+            Assert.Equal("No internet connection available.", app.Text("HelpMessage"));
+            Assert.False(app.Shown("MessagePanel"));
+
+            app.Do("offline off");
+            app.Do("click HelpButton");
+            Assert.Equal("", app.Text("HelpMessage"));
+            Assert.Equal("Open the vbook guide in your browser?", app.Text("MessagePanel/Message"));
+            app.Do("click NoButton");
+            Assert.Equal("", output.ToString());
+            app.Do("click HelpButton");
+            app.Do("click YesButton");
+            Assert.Equal("Opening URL: https://vbook.example/guide", output.ToString().Trim());
+            Assert.False(app.Shown("MessagePanel"));
+        }
+        finally { Console.SetOut(console); }
+    }
+
+    [Fact]
+    public void TooltipsVrPresetPagesAndBackgroundRunning()
+    {
+        using (var app = new App(service))
+        {
+            Assert.True(Application.runInBackground);
+            Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
+            app.LogIn();
+            app.Get<TooltipButton>("RemoteBookButton#1").ShowTooltip(app.Find("RemoteBookButton#1").transform);
+            Assert.Equal("Download this vbook", app.Text("TooltipOverlayText"));
+            Assert.True(app.Shown("TooltipOverlay") && !app.Shown("TooltipWorld"));
+            app.Get<TooltipButton>("RemoteBookButton#1").HideTooltip();
+            Assert.False(app.Shown("TooltipOverlay"));
+        }
+
+        using var vr = new App(service, "vr");
+        vr.Do("click SettingsButton");
+        vr.Do("click InputTabButton");
+        vr.Get<ScrollRect>("VRPresetsScrollView").viewport.sizeDelta = new Vector2(300, 200);
+        var blocks = vr.Get<ScrollRect>("VRPresetsScrollView").content.Cast<Transform>().Select(t => (RectTransform)t).ToArray();
+        for (int i = 0; i < blocks.Length; i++)
+        {
+            blocks[i].sizeDelta = new Vector2(250, 200);
+            blocks[i].anchoredPosition = new Vector2(250 * i, 0);
+        }
+        vr.Do("click InputTabButton");
+        vr.Do("click GraphicsTabButton");
+        vr.Do("click InputTabButton");
+        Assert.True(vr.Get<Button>("VRNextPresetButton").interactable);
+        vr.Do("click VRNextPresetButton");
+        vr.Until(() => vr.Get<Button>("VRPreviousPresetButton").interactable);
+        Assert.Equal(0.5f, vr.Get<ScrollRect>("VRPresetsScrollView").horizontalNormalizedPosition, 3);
+    }
+
+    [Fact]
+    public void QuitAsksThenPausesTheDownloadForgetsTheUserAndCleansUp()
+    {
+        using var app = new App(service);
+        app.LogIn();
+        app.Download(1);
+        var scene = ReadingTests.Open(app);
+        app.Do("click NextSceneButton");
+        app.Until(() => app.Text("SceneNumber") == "2/3");
+        File.WriteAllText(Path.Combine(Application.temporaryCachePath, "leftover.mp3"), "x");
+        app.Do("click LibraryButton");
+        app.Do("click NextPageButton");
+        app.Until(() => app.Text("RemoteBookButton#1/Title") == "The Odyssey" && app.RemoteReady);
+        var temp = Path.Combine(app.Persistent, "temp_" + Path.GetFileNameWithoutExtension(FileUtilities.MaskFileName("odyssey.vbook", true)));
+        app.Do("click RemoteBookButton#1");
+        app.Until(() => Directory.Exists(temp) && Directory.GetFiles(temp, "block_*").Length >= 1, 20);
+
+        app.Do("click QuitButton");
+        Assert.Equal("Are you sure you want to close the app and end your reading session?", app.Text("MessagePanel/Message"));
+        app.Do("click YesButton");
+
+        Assert.True(app.Host.Quitted);
+        Assert.True(Directory.GetFiles(temp, "block_*").Length >= 1);
+        Assert.Empty(Directory.GetFiles(Application.temporaryCachePath));
+        Assert.False(PlayerPrefs.HasKey(app.Scene.Api.AUTHTOKENkey));
+        Assert.True(GenericUtilities.isAppClosing);
+        using var again = new App(service, data: app.Data);
+        GenericUtilities.isLoggedIn = true;
+        Assert.Equal(1, DatabaseManager.GetVBookById(101).SavedSceneNumber);
+        Assert.NotNull(DatabaseManager.GetVTempVBookById(105));
+    }
+
+    [Fact]
+    public void TestHelpersWrongTokenFakeDeviceAndRandomBackground()
+    {
+        using (var app = new App(service, setup: scene => scene.Find("Managers").GetComponent<TestAPi>().istestWrongAuthTokenActive = true))
+        {
+            app.LogIn();
+            var token = app.Scene.Api.loginDataSO.loginData.authToken;
+            app.Do("click TestWrongTokenButton");
+            var stored = PlayerPrefsUtility.GetAndDecryptStringFromBase64(app.Scene.Api.AUTHTOKENkey);
+            Assert.Equal((token.Substring(0, token.Length - 1), app.Scene.Api.loginDataSO.loginData.authToken), (stored.Substring(0, stored.Length - 1), stored));
+            Assert.NotEqual(token, stored);
+            app.Do("click RefreshButton");
+            app.Until(() => app.Shown("LoginPanel"));
+            Assert.False(GenericUtilities.isLoggedIn);
+        }
+
+        string foreign;
+        using (var other = new App(service, deviceId: "device-X"))
+        {
+            other.LogIn();
+            foreign = Path.Combine(other.Persistent, "anti_doto.dot");
+        }
+        using (var app = new App(service, setup: scene => scene.Find("Managers").GetComponent<TestFakeDeviceId>().testFakeDeviceActive = true))
+        {
+            Directory.CreateDirectory(Path.Combine(app.Persistent, "Fake"));
+            File.Copy(foreign, Path.Combine(app.Persistent, "Fake", "anti_doto.dot"));
+            app.LogIn();
+            app.Do("click CloseLibraryButton");
+            app.Do("click LibraryButton");
+            app.Until(() => app.Shown("InvalidDbPanel"));
+            Assert.False(Directory.Exists(Path.Combine(app.Persistent, "Fake")));
+        }
+
+        using (var app = new App(service, setup: scene => scene.Find("Managers").GetComponent<TestWorldCanvasColor>().testActive = true))
+        {
+            Assert.True(app.Shown("TestCanvasBackground"));
+            ReadingTests.Open(app);
+            Assert.StartsWith("TEST canvasImage: ", app.Text("TestCanvasBackgroundText"));
+        }
+    }
+
+    [Fact]
+    public void EditorLoadOpensTheReadmeLayoutOnce()
+    {
+        var readme = ScriptableObject.CreateInstance<Readme>();
+        AssetDatabase.CreateAsset(readme, "Assets/Readme.asset");
+        EditorApplication.LoadAssemblies(typeof(ReadmeEditor).Assembly);
+        Assert.True(readme.loadedLayout);
+        Assert.Equal("Assets/ExampleRes/Help/readme.wlt", EditorApplication.loadedWindowLayout);
+        Assert.True(SessionState.GetBool("FIRST_INIT_DONE", false));
+    }
+}
