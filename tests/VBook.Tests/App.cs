@@ -104,6 +104,16 @@ public sealed class App : IDisposable
     /// <summary>True once the remote list has its answer and takes clicks again.</summary>
     public bool RemoteReady => Get<CanvasGroup>("RemoteContent").interactable && Get<CanvasGroup>("RemoteNavigation").interactable;
 
+    /// <summary>Turns the remote list to its second page, which starts with The Odyssey, the book of several blocks.</summary>
+    public void ShowSecondPage()
+    {
+        Do("click NextPageButton");
+        Until(() => Text("RemoteBookButton#1/Title") == "The Odyssey" && RemoteReady);
+    }
+
+    /// <summary>Where the download of a library file keeps its blocks.</summary>
+    public string TempFolderOf(string file) => Path.Combine(Persistent, "temp_" + Path.GetFileNameWithoutExtension(FileUtilities.MaskFileName(file, true)));
+
     /// <summary>Downloads the n-th remote book of the page shown and waits for the result and the lists' refresh.</summary>
     public void Download(int n)
     {

@@ -118,9 +118,8 @@ public class HelperTests
         app.Until(() => app.Text("SceneNumber") == "2/3");
         File.WriteAllText(Path.Combine(Application.temporaryCachePath, "leftover.mp3"), "x");
         app.Do("click LibraryButton");
-        app.Do("click NextPageButton");
-        app.Until(() => app.Text("RemoteBookButton#1/Title") == "The Odyssey" && app.RemoteReady);
-        var temp = Path.Combine(app.Persistent, "temp_" + Path.GetFileNameWithoutExtension(FileUtilities.MaskFileName("odyssey.vbook", true)));
+        app.ShowSecondPage();
+        var temp = app.TempFolderOf("odyssey.vbook");
         app.Do("click RemoteBookButton#1");
         app.Until(() => Directory.Exists(temp) && Directory.GetFiles(temp, "block_*").Length >= 1, 20);
 

@@ -40,9 +40,8 @@ public class LibraryTests
     {
         using var app = new App(service);
         app.LogIn();
-        app.Do("click NextPageButton");
-        app.Until(() => app.Text("RemoteBookButton#1/Title") == "The Odyssey" && app.RemoteReady);
-        var temp = Path.Combine(app.Persistent, "temp_" + Path.GetFileNameWithoutExtension(FileUtilities.MaskFileName("odyssey.vbook", true)));
+        app.ShowSecondPage();
+        var temp = app.TempFolderOf("odyssey.vbook");
 
         app.Do("click RemoteBookButton#1");
         int blocks = 0;
@@ -68,9 +67,8 @@ public class LibraryTests
     {
         using var app = new App(service);
         app.LogIn();
-        app.Do("click NextPageButton");
-        app.Until(() => app.Text("RemoteBookButton#1/Title") == "The Odyssey" && app.RemoteReady);
-        var temp = Path.Combine(app.Persistent, "temp_" + Path.GetFileNameWithoutExtension(FileUtilities.MaskFileName("odyssey.vbook", true)));
+        app.ShowSecondPage();
+        var temp = app.TempFolderOf("odyssey.vbook");
 
         app.Do("click RemoteBookButton#1");
         app.Until(() => Directory.Exists(temp) && Directory.GetFiles(temp, "block_*").Length >= 1, 20);
@@ -135,8 +133,7 @@ public class LibraryTests
         using var app = new App(service);
         app.LogIn();
         for (int n = 1; n <= 4; n++) app.Download(n);
-        app.Do("click NextPageButton");
-        app.Until(() => app.Text("RemoteBookButton#1/Title") == "The Odyssey" && app.RemoteReady);
+        app.ShowSecondPage();
         app.Download(2);
         Assert.Equal("1/2", app.Text("LocalPage"));
 
