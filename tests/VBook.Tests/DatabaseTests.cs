@@ -58,7 +58,7 @@ public class DatabaseTests
                 first.Download(1);
                 data = first.Data;
             }
-            Assert.NotEmpty(Directory.GetFiles(Path.Combine(data, "persistent")).Where(f => !f.EndsWith(".dot") && !f.EndsWith(".json")));
+            Assert.Contains(Directory.GetFiles(Path.Combine(data, "persistent")), f => !f.EndsWith(".dot") && !f.EndsWith(".json"));
 
             using var second = new App(service, deviceId: otherVersion ? "device-A" : "device-B", data: data);
             if (otherVersion) second.Find("VbookManager").GetComponent<DatabaseManager>().dbVersion = "0.0.2";
