@@ -26,7 +26,6 @@ namespace TMPro
 
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class SelectionEvent : UnityEvent<string> { }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
 
         [SerializeField] string m_Text = "";
         public TMP_Text textComponent;
@@ -36,7 +35,6 @@ namespace TMPro
         public SubmitEvent onSubmit = new SubmitEvent();
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
 
         public bool isFocused { get; private set; }
         public bool wasCanceled => false;
@@ -48,9 +46,7 @@ namespace TMPro
             {
                 value ??= "";
                 if (characterLimit > 0 && value.Length > characterLimit) value = value.Substring(0, characterLimit);
-                if (m_Text == value) return;
                 m_Text = value;
-                onValueChanged.Invoke(value);
             }
         }
 

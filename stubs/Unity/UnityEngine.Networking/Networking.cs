@@ -20,10 +20,7 @@ namespace UnityEngine.Networking
         public void AddField(string fieldName, int i) => AddField(fieldName, i.ToString());
     }
 
-    public class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class DownloadHandler
     {
@@ -77,7 +74,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; private set; } = new DownloadHandler();
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone => operation != null && operation.isDone;
 
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri, "GET");
@@ -90,7 +86,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            operation = new UnityWebRequestAsyncOperation { webRequest = this };
+            operation = new UnityWebRequestAsyncOperation();
             Task.Run(Run);
             return operation;
         }
@@ -111,12 +107,11 @@ namespace UnityEngine.Networking
                 using var response = await client.SendAsync(request, cancel.Token);
                 foreach (var header in response.Headers.Concat(response.Content.Headers)) responseHeaders[header.Key] = string.Join(",", header.Value);
                 downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
-                responseCode = (long)response.StatusCode;
                 if (response.IsSuccessStatusCode) result = Result.Success;
                 else
                 {
                     result = Result.ProtocolError;
-                    error = $"HTTP/1.1 {responseCode} {response.ReasonPhrase}";
+                    error = $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
                 }
             }
             catch (Exception e)

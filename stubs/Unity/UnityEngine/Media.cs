@@ -28,8 +28,7 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite();
     }
 
     public class Material : Object
@@ -86,7 +85,6 @@ namespace UnityEngine
     {
         public bool interactable = true;
         public bool blocksRaycasts = true;
-        public float alpha = 1;
     }
 
     public class AudioClip : Object
