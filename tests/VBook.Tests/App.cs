@@ -20,6 +20,8 @@ public sealed class Service : IDisposable
 
     public Service()
     {
+        // Tests block a pool thread while they run frames; the file reads the scripts await need others.
+        ThreadPool.SetMinThreads(8, 8);
         foreach (var file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "library"))) File.Copy(file, Path.Combine(Library, Path.GetFileName(file)));
         app = BookService.Create(new[] { "--urls", "http://127.0.0.1:0", "--library", Library });
         app.StartAsync().Wait();
