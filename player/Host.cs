@@ -5,6 +5,7 @@ using System;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -12,6 +13,8 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityEngine.XR.Interaction.Toolkit.Inputs.Readers;
+using UnityEngine.XR.Interaction.Toolkit.Locomotion;
 
 public sealed class Host
 {
@@ -19,6 +22,7 @@ public sealed class Host
     readonly int frameMillis;
     double lastFrame;
     TMP_InputField focused;
+    GameObject pointed;
 
     public Host(VBookScene scene, int frameMillis = 16)
     {
@@ -98,13 +102,15 @@ public sealed class Host
                 Run(double.Parse(rest, CultureInfo.InvariantCulture));
                 return "";
             case "show": return Show(rest);
+            case "point": return Point(rest);
+            case "stick": return Stick(args[0], arg2);
             case "offline":
                 Application.offline = rest == "on";
                 return "offline " + (Application.offline ? "on" : "off");
             case "quit":
                 Quit();
                 return "";
-            default: return "unknown command: " + parts[0] + " (click, type, submit, toggle, slide, select, wait, show, offline, quit)";
+            default: return "unknown command: " + parts[0] + " (click, type, submit, toggle, slide, select, wait, show, point, stick, offline, quit)";
         }
     }
 
@@ -177,6 +183,36 @@ public sealed class Host
         return $"{slider.name} set to {slider.value.ToString(CultureInfo.InvariantCulture)}";
     }
 
+    /// <summary>Moves the pointer onto an object (none when no name is given): the one left gets pointer exit, the new one pointer enter.</summary>
+    string Point(string name)
+    {
+        var go = name == "" ? null : Scene.Find(name, true);
+        if (name != "" && go == null) return "no visible object named " + name;
+        if (go != null && Blocked(go)) return name + " is not interactable";
+        var data = new BaseEventData();
+        if (pointed != null) pointed.GetComponent<EventTrigger>()?.OnPointerExit(data);
+        pointed = go;
+        if (go != null) go.GetComponent<EventTrigger>()?.OnPointerEnter(data);
+        return go == null ? "pointing at nothing" : "pointing at " + name;
+    }
+
+    /// <summary>Holds a controller's thumbstick at a value until the next stick command for that hand; answers with the rig's yaw and the camera's pitch.</summary>
+    string Stick(string hand, string values)
+    {
+        var xy = values.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        if (hand != "left" && hand != "right" || xy.Length != 2) return "usage: stick left|right X Y";
+        var rig = Scene.Find("XR Origin", true);
+        if (rig == null) return "no controllers: the XR rig runs on --platform vr";
+        var value = new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
+        var prefix = hand == "left" ? "Left Hand" : "Right Hand";
+        foreach (var provider in rig.GetComponentsInChildren<LocomotionProvider>(true))
+            foreach (var field in provider.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+                if (field.GetValue(provider) is XRInputValueReader<Vector2> reader && reader.name.StartsWith(prefix)) reader.manualValue = value;
+        float signed(float angle) => (angle + 180) % 360 - 180;
+        return string.Format(CultureInfo.InvariantCulture, "{0} stick at ({1}, {2}); rig yaw {3:0.#}, camera pitch {4:0.#}", hand, value.x, value.y,
+            signed(rig.transform.rotation.eulerAngles.y), signed(rig.GetComponentInChildren<Camera>().transform.rotation.eulerAngles.x));
+    }
+
     static string Choose(TMP_Dropdown dropdown, string option)
     {
         int index = dropdown.options.FindIndex(o => string.Equals(o.text, option, StringComparison.OrdinalIgnoreCase));
@@ -201,6 +237,7 @@ public sealed class Host
             if (go == null) return "no object named " + name;
             if (!go.activeInHierarchy) return name + " is hidden";
             Print(go, 0, sb);
+            if (sb.Length == 0) return name + " is shown (nothing to print)";
         }
         return sb.ToString().TrimEnd();
     }

@@ -1,5 +1,6 @@
 // The start: builds the scene, runs the frames in real time and reads one command a line from
 // standard input. Usage: dotnet run --project player -- --server URL --data DIR [--platform pc|mobile|vr] [--device-id ID]
+// [--test] [--editor]
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -10,27 +11,36 @@ public static class Program
     public static int Main(string[] args)
     {
         var options = new SceneOptions();
-        for (int i = 0; i + 1 < args.Length; i += 2)
+        bool editor = false;
+        for (int i = 0; i < args.Length; i++)
         {
+            string value = i + 1 < args.Length ? args[i + 1] : null;
             switch (args[i])
             {
-                case "--server": options.ServerUrl = args[i + 1]; break;
-                case "--data": options.DataFolder = Path.GetFullPath(args[i + 1]); break;
-                case "--platform": options.Platform = args[i + 1]; break;
-                case "--device-id": options.DeviceId = args[i + 1]; break;
+                case "--server": options.ServerUrl = value; i++; break;
+                case "--data": options.DataFolder = value; i++; break;
+                case "--platform": options.Platform = value; i++; break;
+                case "--device-id": options.DeviceId = value; i++; break;
+                case "--test": options.Test = true; break;
+                case "--editor": editor = true; break;
             }
         }
-        if (options.DataFolder == null || !new[] { "pc", "mobile", "vr" }.Contains(options.Platform))
+        if (string.IsNullOrEmpty(options.DataFolder) || !new[] { "pc", "mobile", "vr" }.Contains(options.Platform))
         {
-            Console.Error.WriteLine("usage: --server URL --data DIR [--platform pc|mobile|vr] [--device-id ID]");
+            Console.Error.WriteLine("usage: --server URL --data DIR [--platform pc|mobile|vr] [--device-id ID] [--test] [--editor]");
             return 2;
         }
+        options.DataFolder = Path.GetFullPath(options.DataFolder);
         options.DeviceId ??= File.Exists("/etc/machine-id") ? File.ReadAllText("/etc/machine-id").Trim() : Environment.MachineName;
         Directory.CreateDirectory(options.DataFolder);
 
+        // The editor opens the project, then enters play mode: two domain loads in one editor session.
+        if (editor)
+            foreach (var load in new[] { "project opened", "play mode entered" })
+                Console.WriteLine($"Editor domain load ({load}): {SceneBuilder.LoadEditor() ?? "no window layout loaded"}");
         var host = new Host(SceneBuilder.Build(options));
         host.Start();
-        Console.WriteLine($"VBook reader {options.Version} ({options.Platform}) on {options.ServerUrl}. Commands: click, type, submit, toggle, slide, select, wait, show, offline, quit.");
+        Console.WriteLine($"VBook reader {options.Version} ({options.Platform}) on {options.ServerUrl}. Commands: click, type, submit, toggle, slide, select, wait, show, point, stick, offline, quit.");
 
         var lines = new BlockingCollection<string>();
         new Thread(() =>

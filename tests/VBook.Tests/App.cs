@@ -58,13 +58,12 @@ public sealed class App : IDisposable
     public readonly VBookScene Scene;
     public readonly string Data;
 
-    public App(Service service, string platform = "pc", string deviceId = "device-A", string data = null, bool offline = false, Action<VBookScene> setup = null)
+    public App(Service service, string platform = "pc", string deviceId = "device-A", string data = null, bool offline = false, bool test = false)
     {
         ResetStatics();
         Data = data ?? Directory.CreateTempSubdirectory("vbook").FullName;
-        Scene = SceneBuilder.Build(new SceneOptions { ServerUrl = service.Url, DataFolder = Data, Platform = platform, DeviceId = deviceId });
+        Scene = SceneBuilder.Build(new SceneOptions { ServerUrl = service.Url, DataFolder = Data, Platform = platform, DeviceId = deviceId, Test = test });
         Host = new Host(Scene, 1);
-        setup?.Invoke(Scene);
         Application.offline = offline;
         Host.Start();
         Until(() => PlayerPrefs.HasKey(Scene.Api.APPVERSIONCODEkey));

@@ -81,30 +81,23 @@ public class HelperTests
             Assert.True(Application.runInBackground);
             Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
             app.LogIn();
-            app.Get<TooltipButton>("RemoteBookButton#1").ShowTooltip(app.Find("RemoteBookButton#1").transform);
+            app.Do("point RemoteBookButton#1");
             Assert.Equal("Download this vbook", app.Text("TooltipOverlayText"));
             Assert.True(app.Shown("TooltipOverlay") && !app.Shown("TooltipWorld"));
-            app.Get<TooltipButton>("RemoteBookButton#1").HideTooltip();
+            app.Do("point");
             Assert.False(app.Shown("TooltipOverlay"));
         }
 
         using var vr = new App(service, "vr");
         vr.Do("click SettingsButton");
         vr.Do("click InputTabButton");
-        vr.Get<ScrollRect>("VRPresetsScrollView").viewport.sizeDelta = new Vector2(300, 200);
-        var blocks = vr.Get<ScrollRect>("VRPresetsScrollView").content.Cast<Transform>().Select(t => (RectTransform)t).ToArray();
-        for (int i = 0; i < blocks.Length; i++)
-        {
-            blocks[i].sizeDelta = new Vector2(250, 200);
-            blocks[i].anchoredPosition = new Vector2(250 * i, 0);
-        }
-        vr.Do("click InputTabButton");
-        vr.Do("click GraphicsTabButton");
-        vr.Do("click InputTabButton");
-        Assert.True(vr.Get<Button>("VRNextPresetButton").interactable);
+        Assert.False(vr.Get<Button>("VRPreviousPresetButton").interactable);
         vr.Do("click VRNextPresetButton");
         vr.Until(() => vr.Get<Button>("VRPreviousPresetButton").interactable);
         Assert.Equal(0.5f, vr.Get<ScrollRect>("VRPresetsScrollView").horizontalNormalizedPosition, 3);
+        vr.Do("click VRNextPresetButton");
+        vr.Until(() => !vr.Get<Button>("VRNextPresetButton").interactable);
+        Assert.Equal(1f, vr.Get<ScrollRect>("VRPresetsScrollView").horizontalNormalizedPosition, 3);
     }
 
     [Fact]
@@ -141,7 +134,7 @@ public class HelperTests
     [Fact]
     public void TestHelpersWrongTokenFakeDeviceAndRandomBackground()
     {
-        using (var app = new App(service, setup: scene => scene.Find("Managers").GetComponent<TestAPi>().istestWrongAuthTokenActive = true))
+        using (var app = new App(service, test: true))
         {
             app.LogIn();
             var token = app.Scene.Api.loginDataSO.loginData.authToken;
@@ -160,7 +153,7 @@ public class HelperTests
             other.LogIn();
             foreign = Path.Combine(other.Persistent, "anti_doto.dot");
         }
-        using (var app = new App(service, setup: scene => scene.Find("Managers").GetComponent<TestFakeDeviceId>().testFakeDeviceActive = true))
+        using (var app = new App(service, test: true))
         {
             Directory.CreateDirectory(Path.Combine(app.Persistent, "Fake"));
             File.Copy(foreign, Path.Combine(app.Persistent, "Fake", "anti_doto.dot"));
@@ -171,7 +164,7 @@ public class HelperTests
             Assert.False(Directory.Exists(Path.Combine(app.Persistent, "Fake")));
         }
 
-        using (var app = new App(service, setup: scene => scene.Find("Managers").GetComponent<TestWorldCanvasColor>().testActive = true))
+        using (var app = new App(service, test: true))
         {
             Assert.True(app.Shown("TestCanvasBackground"));
             ReadingTests.Open(app);
@@ -182,11 +175,8 @@ public class HelperTests
     [Fact]
     public void EditorLoadOpensTheReadmeLayoutOnce()
     {
-        var readme = ScriptableObject.CreateInstance<Readme>();
-        AssetDatabase.CreateAsset(readme, "Assets/Readme.asset");
-        EditorApplication.LoadAssemblies(typeof(ReadmeEditor).Assembly);
-        Assert.True(readme.loadedLayout);
-        Assert.Equal("Assets/ExampleRes/Help/readme.wlt", EditorApplication.loadedWindowLayout);
-        Assert.True(SessionState.GetBool("FIRST_INIT_DONE", false));
+        Assert.Equal("Assets/ExampleRes/Help/readme.wlt", SceneBuilder.LoadEditor());
+        Assert.True(((Readme)AssetDatabase.LoadMainAssetAtPath("Assets/Readme.asset")).loadedLayout);
+        Assert.Null(SceneBuilder.LoadEditor());
     }
 }

@@ -40,36 +40,35 @@ public class MovementTests
         using var app = new App(service, "vr");
         var camera = app.Find("VRCamera").transform;
         var pose = app.Get<TrackedPoseDriver>("VRCamera");
-        var smooth = app.Get<CustomContinuousTurnProvider>("Turn");
         var snap = app.Get<CustomSnapTurnProvider>("SnapTurn");
         Assert.Equal(app.Get<Camera>("VRCamera"), app.Get<Canvas>("WorldCanvas").worldCamera);
 
-        smooth.leftHandTurnInput.manualValue = new Vector2(1, 0);
+        app.Do("stick left 1 0");
         app.Host.Run(0.2);
         Assert.NotEqual(0f, app.Find("XR Origin").transform.rotation.eulerAngles.y);
-        smooth.leftHandTurnInput.manualValue = new Vector2(0, 1);
+        app.Do("stick left 0 0");
+        app.Do("click SettingsButton");
+        app.Do("click InputTabButton");
+        app.Do("click SmoothVerticalTurnToggle");
+        app.Do("stick left 0 1");
         app.Host.Run(0.1);
         Assert.Equal(0f, camera.rotation.eulerAngles.x, 3);
-        smooth.enableVerticalTurnLeft = true;
+        app.Do("stick left 0 0");
+        app.Do("stick right 0 1");
         app.Host.Run(0.2);
         Assert.True(camera.rotation.eulerAngles.x > 1 && !pose.enabled);
-        smooth.leftHandTurnInput.manualValue = Vector2.zero;
-        app.Host.Frame();
+        app.Do("stick right 0 0");
         Assert.True(pose.enabled);
 
-        smooth.enableVerticalTurnLeft = false;
+        app.Do("click SmoothVerticalTurnToggle");
         camera.rotation = Quaternion.identity;
-        snap.enableVerticalSnapTurnRight = true;
-        var right = (UnityEngine.XR.Interaction.Toolkit.Inputs.Readers.XRInputValueReader<Vector2>)typeof(CustomSnapTurnProvider)
-            .GetField("m_RightHandSnapTurnInput", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(snap);
-        right.manualValue = new Vector2(0, 1);
+        app.Do("click SnapVerticalTurnToggle");
+        app.Do("stick right 0 1");
         app.Host.Run(0.1);
         Assert.Equal(30f, camera.rotation.eulerAngles.x, 2);
         Assert.True(snap.isSnapVerticalTurnInProgress && !pose.enabled);
-        right.manualValue = Vector2.zero;
-        app.Host.Frame();
-        right.manualValue = new Vector2(0, -1);
-        app.Host.Frame();
+        app.Do("stick right 0 0");
+        app.Do("stick right 0 -1");
         Assert.Equal(0f, (camera.rotation.eulerAngles.x + 180) % 360 - 180, 2);
         Assert.True(!snap.isSnapVerticalTurnInProgress && pose.enabled);
     }

@@ -49,11 +49,19 @@ namespace UnityEditor
     {
         public static string loadedWindowLayout { get; internal set; }
 
-        /// <summary>The editor's domain load: runs the static constructor of each [InitializeOnLoad] class.</summary>
-        public static void LoadAssemblies(params Assembly[] assemblies)
+        static readonly HashSet<Type> loaded = new HashSet<Type>();
+
+        /// <summary>
+        /// The editor's domain load: runs the static constructor of each [InitializeOnLoad] class, again
+        /// on each later load as a fresh domain would. Returns the window layout this load put in place, or null.
+        /// </summary>
+        public static string LoadAssemblies(params Assembly[] assemblies)
         {
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes()))
-                if (type.IsDefined(typeof(InitializeOnLoadAttribute), false)) RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+            loadedWindowLayout = null;
+            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.IsDefined(typeof(InitializeOnLoadAttribute), false)))
+                if (loaded.Add(type)) RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                else type.TypeInitializer.Invoke(null, null);
+            return loadedWindowLayout;
         }
     }
 

@@ -33,5 +33,7 @@ namespace UnityEngine.EventSystems
         public void OnPointerUp(BaseEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
         public void OnBeginDrag(BaseEventData eventData) => Execute(EventTriggerType.BeginDrag, eventData);
         public void OnEndDrag(BaseEventData eventData) => Execute(EventTriggerType.EndDrag, eventData);
+        public void OnPointerEnter(BaseEventData eventData) => Execute(EventTriggerType.PointerEnter, eventData);
+        public void OnPointerExit(BaseEventData eventData) => Execute(EventTriggerType.PointerExit, eventData);
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the engine's UI package: widgets hold the state the scripts read and write and raise
-// their events as the engine does when a value changes. Layout calls do nothing; nothing is drawn.
+// their events as the engine does when a value changes. Only a horizontal layout group lays out its
+// children; nothing is drawn.
 using System;
 using UnityEngine.Events;
 
@@ -125,6 +126,8 @@ namespace UnityEngine.UI
 
     public class VerticalLayoutGroup : LayoutGroup { }
 
+    public class HorizontalLayoutGroup : LayoutGroup { }
+
     public class CanvasScaler : MonoBehaviour
     {
         public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
@@ -137,7 +140,17 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        /// <summary>No layout is computed by the stand-in.</summary>
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
+        /// <summary>Only a horizontal group is laid out: its active children side by side from the left, in order.</summary>
+        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
+        {
+            if (layoutRoot.GetComponent<HorizontalLayoutGroup>() == null) return;
+            float x = 0;
+            foreach (RectTransform child in layoutRoot)
+            {
+                if (!child.gameObject.activeInHierarchy) continue;
+                child.anchoredPosition = new Vector2(x, child.anchoredPosition.y);
+                x += child.sizeDelta.x;
+            }
+        }
     }
 }
