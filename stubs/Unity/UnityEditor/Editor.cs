@@ -47,7 +47,7 @@ namespace UnityEditor
 
     public static class EditorApplication
     {
-        public static string loadedWindowLayout { get; internal set; }
+        internal static string loadedWindowLayout;
 
         static readonly HashSet<Type> loaded = new HashSet<Type>();
 
