@@ -5,9 +5,22 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Threading;
+using UnityEditor;
+using UnityEngine;
 
 public static class Program
 {
+    /// <summary>
+    /// The editor's part: the project's Readme asset, found by the asset database as the editor finds it,
+    /// and one domain load. Returns the window layout that load put in place, or null.
+    /// </summary>
+    public static string LoadEditor()
+    {
+        if (AssetDatabase.FindAssets("readme t:readme").Length == 0)
+            AssetDatabase.CreateAsset(ScriptableObject.CreateInstance<Readme>(), "Assets/Readme.asset");
+        return EditorApplication.LoadAssemblies(typeof(ReadmeEditor).Assembly);
+    }
+
     public static int Main(string[] args)
     {
         var options = new SceneOptions();
@@ -37,7 +50,7 @@ public static class Program
         // The editor opens the project, then enters play mode: two domain loads in one editor session.
         if (editor)
             foreach (var load in new[] { "project opened", "play mode entered" })
-                Console.WriteLine($"Editor domain load ({load}): {SceneBuilder.LoadEditor() ?? "no window layout loaded"}");
+                Console.WriteLine($"Editor domain load ({load}): {LoadEditor() ?? "no window layout loaded"}");
         var host = new Host(SceneBuilder.Build(options));
         host.Start();
         Console.WriteLine($"VBook reader {options.Version} ({options.Platform}) on {options.ServerUrl}. Commands: click, type, submit, toggle, slide, select, wait, show, point, stick, offline, quit.");

@@ -175,8 +175,8 @@ public class HelperTests
     [Fact]
     public void EditorLoadOpensTheReadmeLayoutOnce()
     {
-        Assert.Equal("Assets/ExampleRes/Help/readme.wlt", SceneBuilder.LoadEditor());
+        Assert.Equal("Assets/ExampleRes/Help/readme.wlt", Program.LoadEditor());
         Assert.True(((Readme)AssetDatabase.LoadMainAssetAtPath("Assets/Readme.asset")).loadedLayout);
-        Assert.Null(SceneBuilder.LoadEditor());
+        Assert.Null(Program.LoadEditor());
     }
 }
