@@ -263,9 +263,9 @@ public class DatabaseManager : MonoBehaviour
 
             // After cleanup the method calls itself. The database file is gone by now, so the
             // second pass skips this branch and either creates a fresh store (logged in) or
-            // returns false (not logged in). If the deletion left the file in place, this branch
-            // runs again.
-            return CheckAndCreateDatabaseIfNeeded();
+            // returns false (not logged in). If the deletion left the file in place, false is
+            // returned and the next check tries the cleanup again.
+            return !File.Exists(dbPath) && CheckAndCreateDatabaseIfNeeded();
         }
 
        
@@ -462,16 +462,13 @@ public class DatabaseManager : MonoBehaviour
 
         try
         {
-            // Trova l'utente da aggiornare
-            var userToUpdate = connection.Table<UserInDB>().FirstOrDefault(v => v.Id == userID);
+            // Trova l'utente da aggiornare: the store holds one user row, whatever its id
+            var userToUpdate = connection.Table<UserInDB>().FirstOrDefault();
 
             if (userToUpdate != null)
             {
-                // Aggiorna l'ID
-                userToUpdate.Id = userID;
-
-                // Esegui l'aggiornamento nel database
-                connection.Update(userToUpdate);
+                // Aggiorna l'ID: the id is the row's key, so the row is found by its old id
+                connection.Execute("UPDATE UserInDB SET Id = ?1 WHERE Id = ?2", userID, userToUpdate.Id);
 
                 MyDebug.Log($"updated USER id in db {userID}");
             }

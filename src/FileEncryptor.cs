@@ -13,7 +13,7 @@ public class FileEncryptor
     {
         string directoryPath = Path.GetDirectoryName(outputFile);
 
-        if (!Directory.Exists(directoryPath))
+        if (!string.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
         {
             Directory.CreateDirectory(directoryPath);
         }
@@ -22,7 +22,7 @@ public class FileEncryptor
         using (Aes aes = Aes.Create())
         {
             // Verifica che la chiave sia lunga 16 byte (128 bit)
-            if (key.Length != 16)
+            if (Encoding.UTF8.GetByteCount(key) != 16)
             {
                 throw new CryptographicException(
                     "La chiave fornita non è valida per la cifratura AES-128.");

@@ -334,10 +334,12 @@ public class FileUtilities : MonoBehaviour
                         }
                     }
 
-                    // With a null exclusion list this condition is always false, so the root is
-                    // kept; it is removed only when everything left is excluded.
+                    // Once everything left is excluded the work is done: the root is removed only
+                    // when nothing is left in it, and kept (as a success) when it holds excluded entries.
                     if (dirInfo.GetFileSystemInfos().All(f => exclusions != null && exclusions.Contains(f.Name)))
                     {
+                        if (dirInfo.GetFileSystemInfos().Length > 0) return true;
+
                         // Elimina solo la cartella root, se vuota
                         Directory.Delete(path, false);
                     }

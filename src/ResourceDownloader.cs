@@ -506,6 +506,7 @@ public class ResourceDownloader : MonoBehaviour
                 // Temp blocks from an earlier session are kept. The directory is removed only if
                 // it holds no blocks.
                 CheckAndClearTempDirIfEmpty(remoteVbookId);
+                isDownloading = false;
                 yield break;
             }
         }
@@ -847,8 +848,9 @@ public class ResourceDownloader : MonoBehaviour
             return;
         }
 
-        // Mark the download as cancelled
+        // Mark the download as cancelled and ended
         isDownloadCancelled = true;
+        isDownloading = false;
 
         // Stop all active coroutines
         StopAllCoroutines();

@@ -88,15 +88,19 @@ public class TokenValidationController : MonoBehaviour
         string retrievedUserId = PlayerPrefsUtility.GetAndDecryptStringFromBase64(apidataSO.USERIDkey);
         string retrievedAuthToken = PlayerPrefsUtility.GetAndDecryptStringFromBase64(apidataSO.AUTHTOKENkey);
 
-        // int.Parse throws if the decrypted id is not a number; this happens before the empty
-        // check below.
-        apidataSO.loginDataSO.loginData.userId = int.Parse(retrievedUserId);
+        // A decrypted id that is empty or not a number counts as no id, like an empty token below.
+        bool isUserIdValid = int.TryParse(retrievedUserId, out int userId);
+        apidataSO.loginDataSO.loginData.userId = userId;
         apidataSO.loginDataSO.loginData.authToken = retrievedAuthToken;
 
         // Now, check if the saved token is still valid on the server side
-        if (!string.IsNullOrEmpty(retrievedAuthToken) && !string.IsNullOrEmpty(retrievedUserId))
+        if (!string.IsNullOrEmpty(retrievedAuthToken) && isUserIdValid)
         {
-            CheckSavedTokenValidation(int.Parse(retrievedUserId), retrievedAuthToken);
+            CheckSavedTokenValidation(userId, retrievedAuthToken);
+        }
+        else
+        {
+            ExecuteUnityEventMethodsAtTheEnd();
         }
     }
 

@@ -162,7 +162,8 @@ public class VboInitializer : MonoBehaviour
 
     /// <summary>
     /// Moves the .data file's parent folder to fullExtractedPath/extractedFolderName and returns
-    /// the file's new path. If the names already match, ignoring case, nothing is moved.
+    /// the file's new path. If the names already match, ignoring case, or the file lies in
+    /// fullExtractedPath itself (a folder cannot move into its own subfolder), nothing is moved.
     /// </summary>
     private async Task<string> RenameParentFolderIfNeededAsync(string firstDataFile, string fullExtractedPath, string extractedFolderName)
     {
@@ -173,7 +174,7 @@ public class VboInitializer : MonoBehaviour
             string extractedDirName = Path.Combine(fullExtractedPath, extractedFolderName);
 
             // Confronta i valori in ingresso
-            if (!currentParentDir.Equals(extractedDirName, StringComparison.OrdinalIgnoreCase))
+            if (!currentParentDir.Equals(extractedDirName, StringComparison.OrdinalIgnoreCase) && !currentParentDir.Equals(Path.GetFullPath(fullExtractedPath), StringComparison.OrdinalIgnoreCase))
             {
                 // Sposta la cartella corrente in quella nominata come nel file .data
                 Directory.Move(currentParentDir, extractedDirName);
@@ -194,9 +195,17 @@ public class VboInitializer : MonoBehaviour
         bool successDeleteWithRetries = false;
         if (Directory.Exists(fullExtractedPath))
         {
-            Directory.Delete(fullExtractedPath, true);
+            try
+            {
+                Directory.Delete(fullExtractedPath, true);
 
-            successDeleteWithRetries = await FileUtilities.WaitUntilFileOrDirectoryIsDeleted(fullExtractedPath, 10, 50);
+                successDeleteWithRetries = await FileUtilities.WaitUntilFileOrDirectoryIsDeleted(fullExtractedPath, 10, 50);
+            }
+            catch (Exception ex)
+            {
+                // A folder that cannot be removed does not keep the package from being flagged.
+                MyDebug.LogWarning("the extracted path could not be deleted: " + ex.Message);
+            }
         }
 
         if (successDeleteWithRetries) 
@@ -265,7 +274,6 @@ public class VboInitializer : MonoBehaviour
     {
         try
         {
-            // An empty decryption result returns silently, leaving the loading UI active.
             byte[] decryptedBytes = await FileDecryptor.DecryptFileToMemoryAsync(dataFilePath, KeyManager.GetDeoffuskedFileKey(), KeyManager.GetDeoffuskedFileIv());
 
             if (decryptedBytes.Length > 0)
@@ -303,6 +311,11 @@ public class VboInitializer : MonoBehaviour
 
                 // Started by name, so renaming the method breaks this silently.
                 StartCoroutine("WaitAFrameAndProcessScene");
+            }
+            else
+            {
+                // An empty decryption result is a failure like any other.
+                await HandleInvalidVbook(vbookInDB, fullExtractedPath);
             }
         }
         catch (Exception ex)

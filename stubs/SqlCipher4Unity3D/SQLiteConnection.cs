@@ -48,7 +48,8 @@ namespace SqlCipher4Unity3D
             return command.ExecuteNonQuery();
         }
 
-        public int Execute(string query) => Run(query);
+        /// <summary>Runs a statement; its arguments bind to the numbered parameters ?1, ?2, ...</summary>
+        public int Execute(string query, params object[] args) => Run(query, args.Select((value, i) => ("?" + (i + 1), value)));
 
         public int CreateTable<T>()
         {

@@ -108,7 +108,19 @@ public class AccountTests
             refused.Until(() => refused.Text("LoginMessage") == "Session expired: please log in again.");
             Assert.True(refused.Shown("LoginPanel"));
             Assert.False(GenericUtilities.isLoggedIn);
-            refused.Do("click RememberMeToggle");
+        }
+
+        // A remembered login whose saved token is empty, or whose saved id is not a number, opens
+        // the library at the login panel.
+        foreach (var (userId, token) in new[] { ("7", ""), ("seven", "token") })
+        {
+            using var spoiled = new App(service, data: data);
+            PlayerPrefsUtility.SaveToggleValue(spoiled.Scene.Api.REMEMBERMEkey, true);
+            PlayerPrefsUtility.SaveAndEncryptStringToBase64(spoiled.Scene.Api.USERIDkey, userId);
+            PlayerPrefsUtility.SaveAndEncryptStringToBase64(spoiled.Scene.Api.AUTHTOKENkey, token);
+            spoiled.Do("click LibraryButton");
+            Assert.True(spoiled.Shown("FileBrowserPanel") && spoiled.Shown("LoginPanel"), userId);
+            spoiled.Do("click RememberMeToggle");
         }
 
         using (var forgotten = new App(service, data: data))
@@ -136,6 +148,10 @@ public class AccountTests
         var op = check.SendWebRequest();
         app.Until(() => op.isDone);
         Assert.Contains("\"002\"", check.downloadHandler.text);
+
+        // The store's user row follows the next user who logs in on this device.
+        app.LogIn(email: "second@example.com", password: "second123");
+        Assert.Equal(8, DatabaseManager.GetUserId());
     }
 
     static UnityEngine.Networking.WWWForm Form(string token)

@@ -1,4 +1,5 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -171,5 +172,50 @@ public class LibraryTests
         app.Do("click LibraryButton");
         app.Until(() => app.Shown("LocalBookButton"));
         Assert.Equal(app.Scene.Appearance.invalidLocalVbookColor, Outline(app, "LocalBookButton"));
+
+        // A package whose .data file lies in its root folder takes the same path.
+        var file = Path.Combine(service.Library, "alice.vbook");
+        var original = File.ReadAllBytes(file);
+        try
+        {
+            File.Delete(file);
+            using (var zip = ZipFile.Open(file, ZipArchiveMode.Create))
+            using (var data = zip.CreateEntry("alice.data").Open()) data.Write(new byte[32]);
+            app.Do("click RefreshButton");
+            app.Until(() => app.RemoteReady);
+            app.Do("click RemoteBookButton#1");
+            app.Do("click OverwriteButton");
+            app.Until(() => app.Text("DownloadMessage") == "'Alice's Adventures in Wonderland' successfully downloaded." && app.Shown("LocalBookButton"));
+        }
+        finally { File.WriteAllBytes(file, original); }
+        app.Get<TMPro.TMP_Text>("SceneLog").text = "";
+        app.Do("click OpenButton");
+        app.Until(() => app.Text("SceneLog").StartsWith("Error"));
+        Assert.False(app.Shown("LoadingBlockPanel"));
+    }
+
+    [Fact]
+    public void DownloadWhoseBlockRequestFailsEndsAndItsBlocksGoWithTheBook()
+    {
+        using var app = new App(service);
+        app.LogIn();
+        app.ShowSecondPage();
+        app.Download(1);
+        var temp = app.TempFolderOf("odyssey.vbook");
+        var file = Path.Combine(service.Library, "odyssey.vbook");
+
+        app.Until(() => app.RemoteReady);
+        app.Do("click RemoteBookButton#1");
+        app.Do("click OverwriteButton");
+        app.Until(() => Directory.Exists(temp) && Directory.GetFiles(temp, "block_*").Length >= 1, 20);
+        File.Move(file, file + ".away");
+        try { app.Until(() => app.Text("DownloadMessage").StartsWith("File download error")); }
+        finally { File.Move(file + ".away", file); }
+        Assert.True(Directory.Exists(temp));
+
+        app.Do("click DeleteButton");
+        app.Do("click ConfirmDeleteButton");
+        Assert.False(Directory.Exists(temp));
+        Assert.Null(DatabaseManager.GetTempVBookByTempDirectoryPath(temp));
     }
 }
