@@ -96,9 +96,9 @@ public class AudioManager : MonoBehaviour
             audioSourceMusic.Stop();
         musicButton.interactable = false;
 
-        // The monitor is cancelled before Stop so the stopped source is not taken as the end of
-        // narration.
-        if (audioSourceAudioBook.isPlaying)
+        // The monitor is cancelled before Stop, also for a narration paused from the player panel,
+        // so the stopped source is not taken as the end of narration.
+        if (audioSourceAudioBook.isPlaying || isAudioBookPausedByAudioPlayer)
         {
             CancelPreviousAudioBookTask();
             audioSourceAudioBook.Stop();

@@ -123,9 +123,9 @@ public class AudioSettings : MonoBehaviour, ISettingsValues
 
             if (!listOfCurrentAudioSettingsFloatValue.Any(x => x.valueName.Replace(" ", "").Trim() == valueNameToCheck))
             {
-                // A missing setting is filled with the definition's own default object, so that
-                // object is shared and later edited in place.
-                listOfCurrentAudioSettingsFloatValue.Add(defaultValue);
+                // A missing setting is filled with a copy of the definition's default, so editing
+                // it leaves the default as it is.
+                listOfCurrentAudioSettingsFloatValue.Add(new AudioSettingsFloatValue { valueName = defaultValue.valueName, value = defaultValue.value, typeOfAudioSettings = defaultValue.typeOfAudioSettings });
             }
         }
 

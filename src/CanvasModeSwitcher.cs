@@ -150,7 +150,8 @@ public class CanvasModeSwitcher : MonoBehaviour
 
     private void RestoreTransform()
     {
-        if (canvasTransform == null)
+        // A canvas that started in overlay has no world-space layout saved yet, so it keeps its own.
+        if (canvasTransform == null || originalRectTransformData == null)
         {
             return;
         }

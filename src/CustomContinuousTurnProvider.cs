@@ -211,10 +211,10 @@ public class CustomContinuousTurnProvider : LocomotionProvider
             if (trackedPoseDriver.enabled)
                 trackedPoseDriver.enabled = false;
 
-            // The left hand takes priority when both are enabled and both sticks move.
-            if (enableVerticalTurnLeft && Mathf.Abs(m_LeftHandTurnInput.ReadValue().y) > 0.0f)
+            // The left hand takes priority when both are enabled and both sticks pass the threshold.
+            if (enableVerticalTurnLeft && Mathf.Abs(m_LeftHandTurnInput.ReadValue().y) > verticalTurnThreshold)
                 ApplyVerticalRotation(m_LeftHandTurnInput.ReadValue());
-            else if (enableVerticalTurnRight && Mathf.Abs(m_RightHandTurnInput.ReadValue().y) > 0.0f)
+            else if (enableVerticalTurnRight && Mathf.Abs(m_RightHandTurnInput.ReadValue().y) > verticalTurnThreshold)
                 ApplyVerticalRotation(m_RightHandTurnInput.ReadValue());                        
         }
         else

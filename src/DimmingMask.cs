@@ -21,6 +21,8 @@ public class DimmingMask : MonoBehaviour
         // Ottieni il componente Renderer (nel caso di oggetti 3D) o Image (nel caso di UI)
         dimmingRenderer = GetComponent<Renderer>();
         dimmingImage = GetComponent<Image>();
+        // Hue and brightness keep this alpha until an opacity is set.
+        initialAlpha = initialColor.a;
 
         // Se è un oggetto 3D, ottieni il colore dal materiale
         if (dimmingRenderer != null)

@@ -97,7 +97,7 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
 
             if (!listOfCurrentGraphicSettingsFloatValue.Any(x => x.valueName.Replace(" ", "").Trim() == valueNameToCheck))
             {
-                listOfCurrentGraphicSettingsFloatValue.Add(defaultValue);
+                listOfCurrentGraphicSettingsFloatValue.Add(new SettingsFloatValue { valueName = defaultValue.valueName, value = defaultValue.value });
             }
         }
 
@@ -122,10 +122,9 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
 
             container = GetContainer(audioFloatValueToSetByUser, container);
 
-            // An unmapped type ends the whole loop, so every slider after it in sorted order is
-            // also left unbuilt.
+            // An unmapped type gets no slider; the sliders after it in sorted order are still built.
             if (container == null)
-                return;
+                continue;
 
             // Creazione del GameObject nel contenitore appropriato
             SettingsValuesWithMinMax settingsValueWithMinMax =

@@ -108,9 +108,9 @@ public class InputSettingsValue : MonoBehaviour,ISettingsValues
 
             if (!alreadyExists)
             {
-                // Adds the reference SettingsFloatValue object itself, so later slider edits write
-                // into the serialized default as well.
-                listOfCurrentInputSettingsFloatValue.Add(inputFloatValueToSave);
+                // Adds a copy of the reference value, so later slider edits leave the serialized
+                // default as it is.
+                listOfCurrentInputSettingsFloatValue.Add(new SettingsFloatValue { valueName = inputFloatValueToSave.valueName, value = inputFloatValueToSave.value });
             }
         }
 

@@ -82,9 +82,9 @@ public class InputSettingsValueVR : MonoBehaviour, ISettingsValues
 
             if (!alreadyExists)
             {
-                // Adds the reference object itself, so later edits also change the serialized
-                // default.
-                listOfCurrentInputSettingsFloatValue.Add(inputFloatValueToSave);
+                // Adds a copy of the reference value, so later edits leave the serialized default
+                // as it is.
+                listOfCurrentInputSettingsFloatValue.Add(new SettingsFloatValue { valueName = inputFloatValueToSave.valueName, value = inputFloatValueToSave.value });
             }
         }
 

@@ -137,6 +137,12 @@ public class LocalFileListGenerator : MonoBehaviour
             return;
         }
 
+        int totalItems = DatabaseManager.GetTotalBooksCount();
+
+        // edge case in which I have the last element for page, I deleted it and I need to go to the previous page
+        // (or items were removed elsewhere): the page is kept within the last one before it is read
+        currentPage = Math.Min(currentPage, Math.Max(Mathf.CeilToInt((float)totalItems / fileManagersDataSO.itemsPerPageForLocalVbooks) - 1, 0));
+
         var vbookList = DatabaseManager.GetVBooksOrdered(fileManagersDataSO.itemsPerPageForLocalVbooks, currentPage);
 
         // Create a new button for each .vbook file.
@@ -147,7 +153,7 @@ public class LocalFileListGenerator : MonoBehaviour
             if (fileButton == null)
             {
                 MyDebug.LogWarning("button is null in LocalFileListgenerator. Cannot continue generating buttons.");
-                return;
+                break;
             }
 
             // Find the text components within the newly instantiated button for displaying file info.
@@ -188,11 +194,6 @@ public class LocalFileListGenerator : MonoBehaviour
                 localFileButton.deleteTooltipButton.tooltipManager = tooltipManager;
             }
         }
-
-        int totalItems = DatabaseManager.GetTotalBooksCount();
-
-        // edge case in which I have the last element for page, I deleted it and I need to go to the previous page
-        currentPage = Math.Min(currentPage, totalItems);
 
         UpdatePaginationButtons(currentPage, fileManagersDataSO.itemsPerPageForLocalVbooks, totalItems);
 

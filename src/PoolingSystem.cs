@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 using UnityEngine;
 
@@ -95,8 +96,8 @@ public class PoolingSystem : MonoBehaviour
 
     /// <summary>
     /// Reuses the first inactive child of the container in sibling order instead of using the
-    /// queue. Objects taken this way may still be in the queue, where GetObject can hand them out
-    /// again.
+    /// queue. Objects taken this way are also taken out of the queue, so GetObject cannot hand them
+    /// out again.
     /// </summary>
     public GameObject GetObjectInOrder(GameObject prefab, Transform targetTransform = null)
     {
@@ -123,6 +124,10 @@ public class PoolingSystem : MonoBehaviour
         if (obj == null)
         {
             obj = Instantiate(prefab, poolContainer);
+        }
+        else
+        {
+            pools[prefab].poolQueue = new Queue<GameObject>(pools[prefab].poolQueue.Where(queued => queued != obj));
         }
 
         // Posizionamento dell'oggetto

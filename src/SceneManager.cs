@@ -200,7 +200,7 @@ public class SceneManager : MonoBehaviour
 
     public void SetLoadingBlockingPanel(bool isActive)
     {
-        if (panelBlockSceneLoading.activeInHierarchy != isActive)
+        if (panelBlockSceneLoading.activeSelf != isActive)
             panelBlockSceneLoading.SetActive(isActive);
     }
 
@@ -390,17 +390,21 @@ public class SceneManager : MonoBehaviour
             if (!exceptionErrorOccurred && !operationCancelled)
                 UnityLogger.LogWithTimer(logText, $"Scene {currentSceneIndex + 1} is fully loaded", uiAppearanceDataSO.successLogTextColor);
 
-            // On cancellation the spinner stays up because a newer load, which cancelled this one,
-            // already owns it.
+            // On cancellation the spinner and the buttons stay as they are because a newer load,
+            // which cancelled this one, already owns them.
             if (!operationCancelled)
+            {
                 SetLoadingAnimatedImage(false);
-
-            UpdateSceneNavigationButtons();
+                UpdateSceneNavigationButtons();
+            }
         }
 
+        // A cancelled load leaves isLoading and the eye button to the newer load as well.
+        if (operationCancelled)
+            return;
+
         // These resets run after the finally block, so they are skipped if an exception escapes
-        // the catch clauses; cancellation and other errors are caught above, so they are normally
-        // reached.
+        // the catch clauses; other errors are caught above, so they are normally reached.
         exceptionErrorOccurred = false;
         isLoading = false;
         HandleEyeButtonInteraction(true, true);

@@ -153,6 +153,7 @@ public class SettingsValuesWithMinMax : MonoBehaviour
         }
 
         valueSlider.value = defaultValue;
+        previousValue = defaultValue;
         resetButton.interactable = false;
         SetFloatValue();
     }

@@ -87,9 +87,10 @@ public class ToggleWorldCanvas : MonoBehaviour
     /// </summary>
     public void SetToggleCanvasButtonInteractable(bool interactable)
     {
-        if(IsOneOfNoMainPanelActive() && toggleCanvasButton.interactable)
+        if(IsOneOfNoMainPanelActive())
         {
-            toggleCanvasButton.interactable = false;
+            if (toggleCanvasButton.interactable)
+                toggleCanvasButton.interactable = false;
             return;
         }
 

@@ -116,7 +116,7 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
     }
 
     /// <summary>
-    /// Builds one UI row per option. An entry with no container, or with no dropdown options, stops
+    /// Builds one UI row per option. An entry with no container, or a dropdown with no options, stops
     /// the loop, and the remaining options get no row.
     /// </summary>
     public void InitializeValueToSetByUser() //inizializza i container relativi ai valori settabili del vbooktext con i prefab di UI specifici alla tipologia di valore, creando di fatto il menu per la gestione opzioni via setting
@@ -135,7 +135,8 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
             // Prepara dropdownOptions se l'opzione è un dropdown con colori
             vbookTextValueToSetByUser.dropdownOptions = GetDropDownOptions(vbookTextValueToSetByUser.typeOfDropDownVbookTextSettings, vbookTextValueToSetByUser.dropdownOptions, vbookTextValueToSetByUser.dropDownColors);
 
-            if (vbookTextValueToSetByUser.dropdownOptions == null || vbookTextValueToSetByUser.dropdownOptions.Count == 0)
+            if (vbookTextValueToSetByUser.typeOfUiElementVbookTextSettings == TypeOfUiElementVbookTextSettings.DropDown &&
+                (vbookTextValueToSetByUser.dropdownOptions == null || vbookTextValueToSetByUser.dropdownOptions.Count == 0))
             {
                 return;
             }
@@ -257,8 +258,8 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
                 }
         }
 
-        // For any other dropdown type with an empty list, the same empty list comes back and menu
-        // building stops.
+        // For any other dropdown type with an empty list, the same empty list comes back and, for a
+        // dropdown row, menu building stops.
         return dropdownOptions;
     }
 

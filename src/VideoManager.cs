@@ -89,7 +89,13 @@ public class VideoManager : MonoBehaviour
             // Recupera il videoController e dealloca la RenderTexture
             VideoController videoController = child.GetComponent<VideoController>();
             if (videoController != null)
+            {
                 ReleaseOldTexture(videoController);
+
+                // The clip's temporary file goes with its screen, once nothing plays from it.
+                if (!string.IsNullOrEmpty(videoController.urlPath))
+                    File.Delete(videoController.urlPath.Substring("file://".Length));
+            }
         }
 
         // Se necessario, svuoti la lista videoPlayerControllers
@@ -121,6 +127,7 @@ public class VideoManager : MonoBehaviour
         string fileName = System.Guid.NewGuid().ToString() + ".mp4";
         // A fresh GUID per clip keeps concurrent loads from writing to the same temporary path.
         string filePath = Path.Combine(tempVideoFolder, fileName);
+        bool isPrepared = false;
 
         try
         {
@@ -192,9 +199,10 @@ public class VideoManager : MonoBehaviour
 
             // 6) Avvia il preparing e attendi che finisca
             videoController.isPreparing = true;
-            // The file is deleted in finally as soon as this await returns, so playback must not
-            // reread it from disk afterwards.
+            // Once prepared, the player plays from the file, so it stays until its screen is
+            // returned to the pool.
             await videoController.PrepareVideoAsync(token);
+            isPrepared = true;
         }
         catch (System.Threading.Tasks.TaskCanceledException)
         {
@@ -206,8 +214,8 @@ public class VideoManager : MonoBehaviour
         }
         finally
         {
-            // 7) Eliminiamo il file temporaneo
-            if (File.Exists(filePath))
+            // 7) Eliminiamo il file temporaneo, if no screen plays from it
+            if (!isPrepared && File.Exists(filePath))
             {
                 File.Delete(filePath);
             }

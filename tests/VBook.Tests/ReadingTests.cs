@@ -1,4 +1,6 @@
 using System.IO;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Priralio.VBook;
 using TMPro;
@@ -89,6 +91,9 @@ public class ReadingTests
         app.Do("click SettingsButton");
         Assert.False(app.Get<Button>("EyeButton").interactable);
         Assert.Equal(Vector2.one, app.Get<RectTransform>("DimPanel").anchorMax);
+        app.Do("click LibraryButton");
+        Assert.True(app.Shown("FileBrowserPanel") && app.Shown("SettingsPanel"));
+        Assert.False(app.Get<Button>("EyeButton").interactable);
     }
 
     [Fact]
@@ -196,5 +201,15 @@ public class ReadingTests
         app.Until(() => video.videoPlayer.isPlaying);
         app.Until(() => !video.videoPlayer.isPlaying, 3);
         Assert.Equal(video.playSprite, video.imageButtonToggleVideo.sprite);
+
+        // A clip shown from its decrypted bytes plays from its file again after a stop.
+        var videos = app.Find("VbookManager").GetComponent<VideoManager>();
+        var show = (Task)typeof(VideoManager).GetMethod("ShowDecryptedVideoAsync", BindingFlags.NonPublic | BindingFlags.Instance)
+            .Invoke(videos, new object[] { new byte[125000], new Vector3(0, 0, 5), CancellationToken.None });
+        app.Until(() => show.IsCompleted);
+        var shown = videos.videoPlayerControllers[0];
+        shown.StopVideo();
+        shown.ToggleVideoPlayback();
+        app.Until(() => shown.videoPlayer.isPlaying, 3);
     }
 }

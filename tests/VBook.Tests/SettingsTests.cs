@@ -153,5 +153,7 @@ public class SettingsTests
         Assert.True(app.Get<Button>("AudiobookVolume/ResetButton").interactable);
         app.Do("click AudiobookVolume/ResetButton");
         Assert.Equal((0.8f, false), (app.Get<AudioSource>("AudiobookSource").volume, app.Get<Button>("AudiobookVolume/ResetButton").interactable));
+        app.Do("slide AudiobookVolume/Slider 0.5");
+        Assert.Equal(0.5f, app.Get<AudioSource>("AudiobookSource").volume, 3);
     }
 }
