@@ -658,7 +658,7 @@ public class DatabaseManager : MonoBehaviour
     /// </summary>
     /// <param name="vBookId">ID del TempVbook da cercare</param>
     /// <returns>Oggetto TempVbookInDB corrispondente all'ID, oppure null se non trovato</returns>
-    public static TempVbookInDB GetVTempVBookById(int vBookId)
+    public static TempVbookInDB GetTempVBookById(int vBookId)
     {
         if (connection == null)
         {
@@ -962,7 +962,7 @@ public class DatabaseManager : MonoBehaviour
     /// aggiorna un campo del TempVbook
     /// </summary>
     /////////// PER USARE QUESTO METODO DEVI CONOSCERE IL TIPO ESATTO DEL CAMPO DELL'attributo
-    public static void UpdateTempVbookTable<T>(int vBookId, string fieldName, T newValue)
+    public static void UpdateTempVBookField<T>(int vBookId, string fieldName, T newValue)
     {
         if (connection == null)
         {
@@ -1255,12 +1255,7 @@ public class DatabaseManager : MonoBehaviour
     /// </summary>
     public static string GetDeviceIdForDatabase()
     {
-        string deviceID = string.Empty;
-
-        // metto il deviceid
-        deviceID = SystemInfo.deviceUniqueIdentifier;
-
-        return deviceID;
+        return SystemInfo.deviceUniqueIdentifier;
     }
 
     void OnApplicationQuit()

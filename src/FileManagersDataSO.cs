@@ -1,10 +1,10 @@
 using UnityEngine;
 
-[CreateAssetMenuAttribute(fileName = "FileManagersDataSO", menuName = "FileData/FileManagersDataSO")]
+[CreateAssetMenu(fileName = "FileManagersDataSO", menuName = "FileData/FileManagersDataSO")]
 public class FileManagersDataSO : ScriptableObject
 {
 
-    [HeaderAttribute("Build settings")]
+    [Header("Build settings")]
     public AppPlatform currentPlatform;
 
     [Header("File Managers DATA SO")]
@@ -14,10 +14,10 @@ public class FileManagersDataSO : ScriptableObject
     public bool shouldNeverSleepEnabled = true;
     public bool shouldRunInBackGroundEnabled = true;
 
-    [HeaderAttribute("Local Pagination")]
+    [Header("Local Pagination")]
     public int itemsPerPageForLocalVbooks = 16;
 
-    [HeaderAttribute("Tooltip data")]
+    [Header("Tooltip data")]
     public Vector3 offsetWorldSpace = new Vector3(0, -0.35f, 0);
     public Vector3 offsetOverlaySpace = new Vector3(20, -100, 0);
 

@@ -305,7 +305,7 @@ public class FileUtilities : MonoBehaviour
         {
             try
             {
-                // 1. Verifica se il percorso è un file o una directory
+                // Verifica se il percorso è un file o una directory
                 if (isFile)
                 {
                     File.Delete(path); // Elimina il file

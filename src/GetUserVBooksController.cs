@@ -54,7 +54,7 @@ public class GetUserVBooksController : MonoBehaviour
         fileButtonsContainerCanvasGroup = resourceDownloader.remoteFileScrollViewContent.GetComponent<CanvasGroup>();
     }
 
-    public void GetRemoteUserVbooks(int userId, string auttoken)
+    public void GetRemoteUserVbooks(int userId, string authToken)
     {
         // A second call while a request is in flight is dropped silently, so rapid button presses
         // never send two page requests.
@@ -70,14 +70,14 @@ public class GetUserVBooksController : MonoBehaviour
         SetCanvasGroupsInteractable(false);
 
         // Start the coroutine to handle the request
-        StartCoroutine(SendGetRemoteUserVbooksRequest(userId, auttoken));
+        StartCoroutine(SendGetRemoteUserVbooksRequest(userId, authToken));
     }
 
-    IEnumerator SendGetRemoteUserVbooksRequest(int userId, string auttoken)
+    IEnumerator SendGetRemoteUserVbooksRequest(int userId, string authToken)
     {
         _form = new WWWForm();
         _form.AddField("userId", userId);
-        _form.AddField("authToken", auttoken);
+        _form.AddField("authToken", authToken);
         // The server receives the page already clamped by UpdateNavigationControls, because
         // CallGetRemoteUserVbooksWithNewIndex clamps before it calls in here.
         _form.AddField("index", currentIndex);
@@ -264,10 +264,7 @@ public class GetUserVBooksController : MonoBehaviour
 
         // The raw next page may be past the end; UpdateNavigationControls clamps it before the
         // request is sent.
-        int newIndex = currentIndex;
-        newIndex++;
-
-        CallGetRemoteUserVbooksWithNewIndex(newIndex);
+        CallGetRemoteUserVbooksWithNewIndex(currentIndex + 1);
     }
     
     public void PreviousRemoteFiles()
@@ -288,10 +285,7 @@ public class GetUserVBooksController : MonoBehaviour
         // Store current index
         previousIndex = currentIndex;
 
-        int newIndex = currentIndex;
-        newIndex--;
-
-        CallGetRemoteUserVbooksWithNewIndex(newIndex);
+        CallGetRemoteUserVbooksWithNewIndex(currentIndex - 1);
     }
 
     public void RefreshRemoteFiles()

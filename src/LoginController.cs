@@ -230,10 +230,10 @@ public class LoginController : MonoBehaviour
 
     public void UpdateLoginPanelValues()
     {
-        bool isRememberMVActive = apidataSO.loginDataSO.loginData.rememberMe;
+        bool isRememberMeActive = apidataSO.loginDataSO.loginData.rememberMe;
         string email = apidataSO.loginDataSO.loginData.email;
 
-        if (isRememberMVActive)
+        if (isRememberMeActive)
         {
             // Config email: se non ha valore 'null' ed è diversa dal valore attualmente mostrato
             if (!email.Equals(string.Empty) && !emailInputField.text.Equals(email))
@@ -259,9 +259,9 @@ public class LoginController : MonoBehaviour
         }
 
         // Sincronizzazione del toggle con ciò che è in SO
-        if (rememberMeToggle.isOn != isRememberMVActive)
+        if (rememberMeToggle.isOn != isRememberMeActive)
         {
-            rememberMeToggle.isOn = isRememberMVActive;
+            rememberMeToggle.isOn = isRememberMeActive;
         }
     }
 

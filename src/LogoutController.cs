@@ -61,7 +61,7 @@ public class LogoutController : MonoBehaviour
             {
                 RetrieveModelFromJSON();
                 SetErrorMessage();
-                CheckLoginCondition();
+                CheckLogoutCondition();
                 VisualizeLogoutData();
             }
 
@@ -89,7 +89,7 @@ public class LogoutController : MonoBehaviour
         }
     }
 
-    private void CheckLoginCondition()
+    private void CheckLogoutCondition()
     {
         if (string.Compare(_logoutModel.responseCode, "000") == 0)
         {

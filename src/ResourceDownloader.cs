@@ -345,7 +345,7 @@ public class ResourceDownloader : MonoBehaviour
             if (tempVbookInDB != null)
             {
                 // Update the TimeStamp field with the current time
-                DatabaseManager.UpdateTempVbookTable(tempVbookInDB.Id, "TimeStamp", unixTimeSeconds);
+                DatabaseManager.UpdateTempVBookField(tempVbookInDB.Id, "TimeStamp", unixTimeSeconds);
             }
 
             // Count the number of downloaded block files
@@ -386,7 +386,6 @@ public class ResourceDownloader : MonoBehaviour
 
         // Prepare local temporary directory
         string tempRemoteVBookIdName = Path.GetFileNameWithoutExtension(finalFilePath);
-        string extension = Path.GetExtension(finalFilePath);
 
         // The temp directory name is derived from the final file name, so the same book always
         // reuses the same directory. For example, a file named x.vb gives temp_x.
@@ -400,7 +399,7 @@ public class ResourceDownloader : MonoBehaviour
             yield break;
         }
 
-        TempVbookInDB tempVbookInDB = DatabaseManager.GetVTempVBookById(remoteUserVbookBook.id);
+        TempVbookInDB tempVbookInDB = DatabaseManager.GetTempVBookById(remoteUserVbookBook.id);
 
         int remoteVbookId = remoteUserVbookBook.id;
         int jsonId = remoteUserVbookBook.projectId;
@@ -425,7 +424,7 @@ public class ResourceDownloader : MonoBehaviour
                     //WaitUntil to guarantee that the dir is deleted
                     yield return new WaitUntil(() => !Directory.Exists(currentTempDirectory));
                     Directory.CreateDirectory(currentTempDirectory);
-                    DatabaseManager.UpdateTempVbookTable(remoteVbookId, "TempDataVersion", remoteTempVbookVersion);
+                    DatabaseManager.UpdateTempVBookField(remoteVbookId, "TempDataVersion", remoteTempVbookVersion);
                 }
             }
 
@@ -446,7 +445,7 @@ public class ResourceDownloader : MonoBehaviour
             }
             else
             {
-                DatabaseManager.UpdateTempVbookTable(remoteVbookId, "TempDataVersion", remoteTempVbookVersion);
+                DatabaseManager.UpdateTempVBookField(remoteVbookId, "TempDataVersion", remoteTempVbookVersion);
             }
         }
 
@@ -658,7 +657,7 @@ public class ResourceDownloader : MonoBehaviour
                 {
                     File.Delete(finalFilePath);
                     CleanUpTempDirectory(remoteUserVbookBook.id);
-                    HandleDownloadError((remoteUserVbookBook.title + " and temp files were deleted: " + errorMsg), remoteVbookId);
+                    HandleDownloadError(remoteUserVbookBook.title + " and temp files were deleted: " + errorMsg, remoteVbookId);
                 }
                 else
                 {

@@ -114,7 +114,7 @@ public class VboInitializer : MonoBehaviour
 
         if (!string.IsNullOrEmpty(firstDataFile))
         {
-            // 2. Se maskLocalFileName è attivo, rimpiazza il nome cartella con quello del primo .data
+            // Se maskLocalFileName è attivo, rimpiazza il nome cartella con quello del primo .data
             //    Esempio: se firstDataFile punta a "...\SomeoldName\\pkg_001.data",
             //    spostiamo la cartella "SomeoldName" -> "pkg_001"
             if (fileManagersDataSO.maskLocalFileName)

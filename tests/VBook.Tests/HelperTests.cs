@@ -128,7 +128,7 @@ public class HelperTests
         using var again = new App(service, data: app.Data);
         GenericUtilities.isLoggedIn = true;
         Assert.Equal(1, DatabaseManager.GetVBookById(101).SavedSceneNumber);
-        Assert.NotNull(DatabaseManager.GetVTempVBookById(105));
+        Assert.NotNull(DatabaseManager.GetTempVBookById(105));
     }
 
     [Fact]

@@ -82,7 +82,7 @@ public class LibraryTests
         app.Download(1);
         Assert.Equal("'The Odyssey' successfully downloaded.", app.Text("DownloadMessage"));
         Assert.True(DatabaseManager.GetVBookById(105).IsValid);
-        Assert.Null(DatabaseManager.GetVTempVBookById(105));
+        Assert.Null(DatabaseManager.GetTempVBookById(105));
 
         app.Until(() => app.RemoteReady);
         app.Do("click RemoteBookButton#2");
