@@ -174,15 +174,15 @@ public class AudioManager : MonoBehaviour
         }
 
         // Creiamo la cartella temporanea
-        string persistentFolder = System.IO.Path.Combine(Application.temporaryCachePath, "MusicFiles");
-        if (!System.IO.Directory.Exists(persistentFolder))
+        string temporaryFolder = System.IO.Path.Combine(Application.temporaryCachePath, "MusicFiles");
+        if (!System.IO.Directory.Exists(temporaryFolder))
         {
-            System.IO.Directory.CreateDirectory(persistentFolder);
+            System.IO.Directory.CreateDirectory(temporaryFolder);
         }
         
         // Creiamo un path univoco al file temporaneo in quella cartella
         string uniqueFileName = Guid.NewGuid().ToString() + ".mp3";
-        string filePath = System.IO.Path.Combine(persistentFolder, uniqueFileName);
+        string filePath = System.IO.Path.Combine(temporaryFolder, uniqueFileName);
 
         try
         {

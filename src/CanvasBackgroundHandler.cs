@@ -211,8 +211,8 @@ public class CanvasBackgroundHandler : MonoBehaviour
             // Image or colour each with about even odds; the recursive call resolves to one of the
             // two branches above.
             float random = UnityEngine.Random.value;
-            string randomChoise = random > 0.5f ? "RandomImage" : "RandomColor";
-            SetRandomCanvasType(randomChoise);
+            string randomChoice = random > 0.5f ? "RandomImage" : "RandomColor";
+            SetRandomCanvasType(randomChoice);
         }
         else
             SetBackgroundColor(Color.white);

@@ -30,7 +30,7 @@ public class CanvasModeSwitcher : MonoBehaviour
     /// Records whether the virtual input canvas started active; only in that case is it hidden in
     /// overlay and shown again in world space.
     /// </summary>
-    private bool virtalInputCanvasDefaultActive = false;
+    private bool virtualInputCanvasDefaultActive = false;
     
     private void Start()
     {
@@ -50,7 +50,7 @@ public class CanvasModeSwitcher : MonoBehaviour
 
         if (virtualInputCanvas != null)
         {
-            virtalInputCanvasDefaultActive = virtualInputCanvas.activeInHierarchy;
+            virtualInputCanvasDefaultActive = virtualInputCanvas.activeInHierarchy;
         }
     }
 
@@ -65,7 +65,7 @@ public class CanvasModeSwitcher : MonoBehaviour
         canvasModeIcon.sprite = canvasOverlaySprite;
 
         // il virtualInput è attivo?
-        if (virtualInputCanvas != null && virtalInputCanvasDefaultActive && virtualInputCanvas.activeInHierarchy)
+        if (virtualInputCanvas != null && virtualInputCanvasDefaultActive && virtualInputCanvas.activeInHierarchy)
         {
             virtualInputCanvas.SetActive(false);
         }
@@ -110,7 +110,7 @@ public class CanvasModeSwitcher : MonoBehaviour
         canvasModeIcon.sprite = canvasWorldSprite;
 
         // il virtualInput non è attivo?
-        if (virtualInputCanvas != null && virtalInputCanvasDefaultActive && !virtualInputCanvas.activeInHierarchy)
+        if (virtualInputCanvas != null && virtualInputCanvasDefaultActive && !virtualInputCanvas.activeInHierarchy)
         {
             virtualInputCanvas.SetActive(true);
         }

@@ -117,10 +117,10 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
     {
         for (int i = 0; i < listOfFloatValuesSetByUser.Count; i++)
         {
-            var audioFloatValueToSetByUser = listOfFloatValuesSetByUser[i];
+            var graphicFloatValueToSetByUser = listOfFloatValuesSetByUser[i];
             Transform container = null; // Contenitore di default se nessun tipo corrisponde
 
-            container = GetContainer(audioFloatValueToSetByUser, container);
+            container = GetContainer(graphicFloatValueToSetByUser, container);
 
             // An unmapped type gets no slider; the sliders after it in sorted order are still built.
             if (container == null)
@@ -132,7 +132,7 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
 
             // Only containers that carry a group handler link their sliders; the others are left
             // alone.
-            TryRegisterSliderInGroup(audioFloatValueToSetByUser, container, settingsValueWithMinMax);
+            TryRegisterSliderInGroup(graphicFloatValueToSetByUser, container, settingsValueWithMinMax);
 
             if (settingsValueWithMinMax.descriptionScrollRect.scrollSensitivity != settingsSO.scrollSensitivity)
             {
@@ -145,11 +145,11 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
             graphicSettingsSavedFloatValue.value = GenericUtilities.GetValidOrDefault(
 
                 graphicSettingsSavedFloatValue.value,
-                audioFloatValueToSetByUser.minValue,
-                audioFloatValueToSetByUser.maxValue,
-                audioFloatValueToSetByUser.graphicsFloatValueToSave.value);
+                graphicFloatValueToSetByUser.minValue,
+                graphicFloatValueToSetByUser.maxValue,
+                graphicFloatValueToSetByUser.graphicsFloatValueToSave.value);
 
-            SliderInitParams initParams = CreateSliderInitParams(i, audioFloatValueToSetByUser, graphicSettingsSavedFloatValue);
+            SliderInitParams initParams = CreateSliderInitParams(i, graphicFloatValueToSetByUser, graphicSettingsSavedFloatValue);
 
             settingsValueWithMinMax.InitializeContentValue(initParams);
 

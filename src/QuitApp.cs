@@ -13,6 +13,6 @@ public class QuitApp : MonoBehaviour
     /// </summary>
     public void OpenQuitPanel()
     {
-        messagePanel.Show(message, () => sceneManager.QuiApp());
+        messagePanel.Show(message, () => sceneManager.QuitApp());
     }
 }

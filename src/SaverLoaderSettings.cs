@@ -200,10 +200,10 @@ public class SaverLoaderSettings : MonoBehaviour
 
         try
         {
-            string jsonTask = await File.ReadAllTextAsync(filePath);
+            string jsonText = await File.ReadAllTextAsync(filePath);
 
             //leggo, carico i settings dalla lettura del json
-            var readSettings = JsonUtility.FromJson<SettingsData>(jsonTask);
+            var readSettings = JsonUtility.FromJson<SettingsData>(jsonText);
 
             //setto l'istanza SettingsData da statica a readSettings (se readSettings è null, uso new)
             settings = readSettings ?? new SettingsData();

@@ -13,7 +13,7 @@ using UnityEngine.Video;
 
 public class SceneManager : MonoBehaviour
 {
-    [HideInInspector] public string previousExtracetdVboPath = string.Empty;
+    [HideInInspector] public string previousExtractedVboPath = string.Empty;
 
     [Header("UI Components")]
     [SerializeField] private TMP_Text sceneNumberText;
@@ -124,7 +124,7 @@ public class SceneManager : MonoBehaviour
         SetSceneNavigationButtons(false);
 
         // An empty path means no book has been extracted yet, so there is nothing to show.
-        if (previousExtracetdVboPath.Equals(string.Empty))
+        if (previousExtractedVboPath.Equals(string.Empty))
             return;
 
         SetLoadingBlockingPanel(true);
@@ -163,7 +163,7 @@ public class SceneManager : MonoBehaviour
 
     public void SaveSceneNumber()
     {
-        if (previousExtracetdVboPath.Equals(string.Empty))
+        if (previousExtractedVboPath.Equals(string.Empty))
             return;
 
         // Saves the 0-based index, which LoadFirstScene later restores as is.
@@ -173,7 +173,7 @@ public class SceneManager : MonoBehaviour
 
     public void NextScene()
     {
-        if (isLoading || previousExtracetdVboPath.Equals(string.Empty))
+        if (isLoading || previousExtractedVboPath.Equals(string.Empty))
             return;
 
         SetSceneNavigationButtons(false);
@@ -183,7 +183,7 @@ public class SceneManager : MonoBehaviour
 
     public void PreviousScene()
     {
-        if (isLoading || previousExtracetdVboPath.Equals(string.Empty))
+        if (isLoading || previousExtractedVboPath.Equals(string.Empty))
             return;
 
         SetSceneNavigationButtons(false);
@@ -667,22 +667,22 @@ public class SceneManager : MonoBehaviour
             // Has the task been called directly from the progress manager?
             if (!isMain) token.ThrowIfCancellationRequested();
 
-            List<string> resourceInfoPointsPathWithCustomExt = new List<string>();
-            List<InfoPoints> infoPointsDataWithCustomExt = new List<InfoPoints>();
+            List<string> resourceVideoInfoPointsPath = new List<string>();
+            List<InfoPoints> videoInfoPointsData = new List<InfoPoints>();
 
             // Choose your own extensions
             List<string> extensionForVideoFile = new List<string>() { ".mp4" };
 
-            infoPointsDataWithCustomExt = InfoPointPath(currentSceneIndex, extensionForVideoFile);
+            videoInfoPointsData = InfoPointPath(currentSceneIndex, extensionForVideoFile);
 
-            if (infoPointsDataWithCustomExt != null && infoPointsDataWithCustomExt.Count > 0)
+            if (videoInfoPointsData != null && videoInfoPointsData.Count > 0)
             {
-                resourceInfoPointsPathWithCustomExt = FullExtractedResourceInfoPoints(ref infoPointsDataWithCustomExt);
+                resourceVideoInfoPointsPath = FullExtractedResourceInfoPoints(ref videoInfoPointsData);
             }
 
-            if (resourceInfoPointsPathWithCustomExt.Count > 0 && infoPointsDataWithCustomExt.Count > 0)
+            if (resourceVideoInfoPointsPath.Count > 0 && videoInfoPointsData.Count > 0)
             {
-                for (int i = 0; i < resourceInfoPointsPathWithCustomExt.Count; i++)
+                for (int i = 0; i < resourceVideoInfoPointsPath.Count; i++)
                 {
                     // Has the task been called directly from the progress manager?
                     if (!isMain) token.ThrowIfCancellationRequested();
@@ -691,9 +691,9 @@ public class SceneManager : MonoBehaviour
                     // the filtered list and path list only hold matching entries, in the same
                     // order.
                     Task videoTask = videoManager.LoadAndPlayVideoAsync(
-                        resourceInfoPointsPathWithCustomExt[i],
+                        resourceVideoInfoPointsPath[i],
                         token,
-                        vbook.data.vbookScenes[currentSceneIndex].infoPoints[infoPointsDataWithCustomExt[i].indexInListInfoPoint].position);
+                        vbook.data.vbookScenes[currentSceneIndex].infoPoints[videoInfoPointsData[i].indexInListInfoPoint].position);
 
                     tasksToAwait.Add(videoTask);
                 }
@@ -702,31 +702,31 @@ public class SceneManager : MonoBehaviour
             // Has the task been called directly from the progress manager?
             if (!isMain) token.ThrowIfCancellationRequested();
 
-            List<string> resourceInfoPointsPathWithCustomExt1 = new List<string>();
-            List<InfoPoints> infoPointsDataWithCustomExt1 = new List<InfoPoints>();
+            List<string> resourceImageInfoPointsPath = new List<string>();
+            List<InfoPoints> imageInfoPointsData = new List<InfoPoints>();
 
             // Choose your own extensions
             List<string> extensionsForImage = new List<string>() { ".jpeg", ".jpg" };
 
-            infoPointsDataWithCustomExt1 = InfoPointPath(currentSceneIndex, extensionsForImage);
+            imageInfoPointsData = InfoPointPath(currentSceneIndex, extensionsForImage);
 
-            if (infoPointsDataWithCustomExt1 != null && infoPointsDataWithCustomExt1.Count > 0)
+            if (imageInfoPointsData != null && imageInfoPointsData.Count > 0)
             {
-                resourceInfoPointsPathWithCustomExt1 = FullExtractedResourceInfoPoints(ref infoPointsDataWithCustomExt1);
+                resourceImageInfoPointsPath = FullExtractedResourceInfoPoints(ref imageInfoPointsData);
             }
 
-            if (resourceInfoPointsPathWithCustomExt1.Count > 0 && infoPointsDataWithCustomExt1.Count > 0)
+            if (resourceImageInfoPointsPath.Count > 0 && imageInfoPointsData.Count > 0)
             {
-                for (int i = 0; i < resourceInfoPointsPathWithCustomExt1.Count; i++)
+                for (int i = 0; i < resourceImageInfoPointsPath.Count; i++)
                 {
                     // Has the task been called directly from the progress manager?
                     if (!isMain) token.ThrowIfCancellationRequested();
 
                     Task imageTask = imageManager.LoadAndDisplayImageAsync(
-                        resourceInfoPointsPathWithCustomExt1[i],
+                        resourceImageInfoPointsPath[i],
                         token,
                         false,
-                        vbook.data.vbookScenes[currentSceneIndex].infoPoints[infoPointsDataWithCustomExt1[i].indexInListInfoPoint].position,
+                        vbook.data.vbookScenes[currentSceneIndex].infoPoints[imageInfoPointsData[i].indexInListInfoPoint].position,
                         isMain,
                         false);
 
@@ -885,7 +885,7 @@ public class SceneManager : MonoBehaviour
         return infoPointPaths;
     }
 
-    public void QuiApp()
+    public void QuitApp()
     {
         Application.Quit();
     }
@@ -1016,11 +1016,11 @@ public class SceneManager : MonoBehaviour
     {
         // Nothing is deleted when no book was extracted or the folder is already gone; the
         // recursive delete runs off the main thread.
-        if (!previousExtracetdVboPath.Equals(string.Empty) && Directory.Exists(previousExtracetdVboPath))
+        if (!previousExtractedVboPath.Equals(string.Empty) && Directory.Exists(previousExtractedVboPath))
         {
             await Task.Run(() =>
             {
-                Directory.Delete(previousExtracetdVboPath, true);
+                Directory.Delete(previousExtractedVboPath, true);
             });
         }
     }

@@ -36,7 +36,7 @@ public class ToggleWorldCanvas : MonoBehaviour
     /// Remembers whether the virtual input canvas started active; it is never switched on here
     /// unless it was active at start.
     /// </summary>
-    private bool virtalInputCanvasDefaultActive = false;
+    private bool virtualInputCanvasDefaultActive = false;
     private enum UIState { AllVisible, ScrollViewInvisible, AllInvisible }
     private UIState currentState = UIState.AllVisible;
     /// <summary>
@@ -64,7 +64,7 @@ public class ToggleWorldCanvas : MonoBehaviour
             ringEye.SetActive(false);
 
         if(virtualInputCanvas != null)
-            virtalInputCanvasDefaultActive = virtualInputCanvas.activeInHierarchy;
+            virtualInputCanvasDefaultActive = virtualInputCanvas.activeInHierarchy;
 
         // Typically raises nothing, since the tracked state already starts as Normal.
         OnTypeWorldSpaceStateChanged(TypeOfWorldSpaceState.Normal);
@@ -305,7 +305,7 @@ public class ToggleWorldCanvas : MonoBehaviour
     /// </summary>
     public void HandleVirtualCanvasVisibility()
     {
-        if(virtualInputCanvas != null && virtalInputCanvasDefaultActive)
+        if(virtualInputCanvas != null && virtualInputCanvasDefaultActive)
         {
             if (!virtualInputCanvas.activeInHierarchy && !scrollViewContainer.activeInHierarchy)
             {

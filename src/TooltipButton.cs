@@ -10,19 +10,19 @@ public class TooltipButton : MonoBehaviour
     public bool isWorldSpace = true;
 
     private Canvas canvas;
-    private bool isDefaultWarldSpace;
+    private bool isDefaultWorldSpace;
 
     private void Awake()
     {
         canvas = GetComponentInParent<Canvas>();
         // Only buttons that start as world space follow the canvas render mode; the others always
         // stay screen-space.
-        isDefaultWarldSpace = isWorldSpace;
+        isDefaultWorldSpace = isWorldSpace;
     }
 
     private void HandleRenderModeChanged(RenderMode newRenderMode)
     {
-        if (!isDefaultWarldSpace)
+        if (!isDefaultWorldSpace)
             return;
 
         if(newRenderMode == RenderMode.WorldSpace)

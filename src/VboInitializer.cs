@@ -50,7 +50,7 @@ public class VboInitializer : MonoBehaviour
 
         // Skips reloading when this package is already the one extracted, unless SceneManager has
         // requested a fresh extraction.
-        if (sceneManager.previousExtracetdVboPath.Equals(fullExtractedPath) && !sceneManager.vboNeedToBeReExtracted) return;     
+        if (sceneManager.previousExtractedVboPath.Equals(fullExtractedPath) && !sceneManager.vboNeedToBeReExtracted) return;     
 
         SetUILoadingState(true);
 
@@ -281,7 +281,7 @@ public class VboInitializer : MonoBehaviour
                 string jsonText = Encoding.UTF8.GetString(decryptedBytes);
 
                 // Se il Path di un precedente Vbook caricato non equivale ad un altro Path prima di caricare un'altro Vbook salva la scena attuale del precedente
-                if (!sceneManager.previousExtracetdVboPath.Equals(string.Empty))
+                if (!sceneManager.previousExtractedVboPath.Equals(string.Empty))
                 {
                     sceneManager.SaveSceneNumber();
                 }
@@ -307,7 +307,7 @@ public class VboInitializer : MonoBehaviour
                 sceneManager.vboNeedToBeReExtracted = false;
                 // Set only after a successful parse, so the early-return check in LoadNewVBO
                 // matches only fully loaded packages.
-                sceneManager.previousExtracetdVboPath = fullExtractedPath;
+                sceneManager.previousExtractedVboPath = fullExtractedPath;
 
                 // Started by name, so renaming the method breaks this silently.
                 StartCoroutine("WaitAFrameAndProcessScene");

@@ -26,7 +26,7 @@ public class ReadingTests
         var folder = Directory.CreateDirectory(Path.Combine(app.Persistent, "alice")).FullName;
         scene.vbook = JsonUtility.FromJson<VBookModel>(Book);
         scene.vbookInDB = scene.currentVboInDB = new VbookInDB { Id = 101, Title = "Alice" };
-        scene.extractedFolderPath = scene.extractionJsonPath = scene.previousExtracetdVboPath = folder;
+        scene.extractedFolderPath = scene.extractionJsonPath = scene.previousExtractedVboPath = folder;
         scene.numberOfScenes = scene.vbook.data.vbookScenes.Count;
         scene.vboTitleText.text = scene.vbook.vbookTitle;
         scene.LoadFirstScene(true);
