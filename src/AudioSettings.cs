@@ -65,7 +65,6 @@ public class AudioSettings : MonoBehaviour, ISettingsValues
     public void LoadAudioSettingsValues(bool isMobile)
     {
         this.isMobile = isMobile;
-        listOfCurrentAudioSettingsFloatValue = new List<AudioSettingsFloatValue>();
 
         if (fileManagersDataSO.currentPlatform == AppPlatform.isVr)
         {
@@ -131,15 +130,13 @@ public class AudioSettings : MonoBehaviour, ISettingsValues
 
         // Fase 4: Ordinamento
         // La priorità alfabetica è recessiva. Essendo ordinamento stabile, i duplicati (che restano vicini) verranno ordinati correttamente senza schizzare via lontano.
-        listOfFloatValuesSetByUser =
-            new List<AudioFloatValueToSetByUser>(listOfFloatValuesSetByUser)
+        listOfFloatValuesSetByUser = listOfFloatValuesSetByUser
             .OrderBy(e => e.audioFloatValueToSave.valueName.Replace(" ", ""))
             .ToList();
 
         // Both lists are sorted by the same space-stripped key, which keeps their indices aligned
         // for SetValue.
-        listOfCurrentAudioSettingsFloatValue =
-            new List<AudioSettingsFloatValue>(listOfCurrentAudioSettingsFloatValue)
+        listOfCurrentAudioSettingsFloatValue = listOfCurrentAudioSettingsFloatValue
             .OrderBy(e => e.valueName.Replace(" ", ""))
             .ToList();
     }

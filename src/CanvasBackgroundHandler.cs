@@ -126,12 +126,7 @@ public class CanvasBackgroundHandler : MonoBehaviour
 
         string indexString = type.Replace("Image", "");
 
-        int indexValue = -1;
-        if (int.TryParse(indexString, out int parsedValue))
-        {
-            indexValue = parsedValue; 
-        }
-        else
+        if (!int.TryParse(indexString, out int indexValue))
         {
             MyDebug.LogWarning("Errore: non è possibile assegnare la texture al world canvas perché manca il numero nel type");
             return;
@@ -262,14 +257,14 @@ public class CanvasBackgroundHandler : MonoBehaviour
 
                 button.image.sprite = null;
 
-                // 1) Creiamo un nuovo materiale
+                // Creiamo un nuovo materiale
                 //    e assegniamo come sorgente il materiale di background
                 Material backgroundMaterialForButton = new Material(me.backgroundMaterial);
 
-                // 3) Applichiamo al materiale la texture corretta
+                // Applichiamo al materiale la texture corretta
                 backgroundMaterialForButton.mainTexture = me.uIAppearanceDataSO.canvasTextures[i];
 
-                // 4) Associamo il materiale al bottone
+                // Associamo il materiale al bottone
                 button.image.material = backgroundMaterialForButton;
                 button.imageButtonIndex = i;
 

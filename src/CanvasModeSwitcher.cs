@@ -95,7 +95,7 @@ public class CanvasModeSwitcher : MonoBehaviour
         canvasTransform.localScale = Vector3.one;
 
         canvasTransform.localRotation = Quaternion.identity;
-        canvasTransform.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
+        canvasTransform.sizeDelta = new Vector2(Screen.width, Screen.height);
     }
 
     public void SetWorldSpaceMode(Camera worldCamera)

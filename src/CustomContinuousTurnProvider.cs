@@ -241,7 +241,7 @@ public class CustomContinuousTurnProvider : LocomotionProvider
                 turnAmount = input.y * turnVerticalSpeed * Time.deltaTime;
                 break;
             case Cardinal.Down:
-                turnAmount = input.y * turnVerticalSpeed * Time.deltaTime; ;
+                turnAmount = input.y * turnVerticalSpeed * Time.deltaTime;
                 break;
         }
         

@@ -65,7 +65,7 @@ public class FontSizeController : MonoBehaviour
 
     private bool IsScrollViewTextNullEmptyOrWhiteSpace()
     {
-        return string.IsNullOrWhiteSpace(textMeshPro.text) || textMeshPro.text.Equals(string.Empty) ? true : false;
+        return string.IsNullOrWhiteSpace(textMeshPro.text) || textMeshPro.text.Equals(string.Empty);
     }
 
     /// <summary>

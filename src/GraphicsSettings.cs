@@ -60,8 +60,6 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
 
     public void LoadGraphicSettingsValues()
     {
-        listOfCurrentGraphicSettingsFloatValue = new List<SettingsFloatValue>();
-
         listOfCurrentGraphicSettingsFloatValue = SaverLoaderSettings.settings.graphicSettings.listOfCurrentGraphicsSettingsFloatValueSaved;
 
         // Assigns the serialized list itself, so the later sort replaces the reference rather than
@@ -102,13 +100,11 @@ public class GraphicsSettings : MonoBehaviour, ISettingsValues
         }
 
         // 4. Ordinamento
-        listOfFloatValuesSetByUser =
-            new List<GraphicFloatValueToSetByUser>(listOfFloatValuesSetByUser)
+        listOfFloatValuesSetByUser = listOfFloatValuesSetByUser
             .OrderBy(e => e.graphicsFloatValueToSave.valueName.Replace(" ", ""))
             .ToList();
 
-        listOfCurrentGraphicSettingsFloatValue =
-            new List<SettingsFloatValue>(listOfCurrentGraphicSettingsFloatValue)
+        listOfCurrentGraphicSettingsFloatValue = listOfCurrentGraphicSettingsFloatValue
             .OrderBy(e => e.valueName.Replace(" ", ""))
             .ToList();
     }

@@ -235,7 +235,6 @@ public class ImageManager : MonoBehaviour
                 // Calcola la rotazione in modo che l'asse "forward" dell'oggetto punti verso la direzione
                 imageInfoPoint.transform.rotation = Quaternion.LookRotation(direction);
 
-                //new protection
                 ApplyImageSettings(imageInfoPointController);
 
             }

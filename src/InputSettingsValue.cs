@@ -49,13 +49,10 @@ public class InputSettingsValue : MonoBehaviour,ISettingsValues
     public void LoadInputSettingsValues(bool isMobile)
     {
         this.isMobile = isMobile;
-      
-        listOfCurrentInputSettingsFloatValue = new List<SettingsFloatValue>();
 
         if (!isMobile)
         {
-            // This assigns the saved list itself rather than a copy, so the new list created above
-            // is discarded.
+            // This assigns the saved list itself rather than a copy.
             listOfCurrentInputSettingsFloatValue = SaverLoaderSettings.settings.inputSettings.pc.
                 listOfCurrentFloatValueAndNameSaved; // Carica i valori salvati
         }
@@ -115,14 +112,12 @@ public class InputSettingsValue : MonoBehaviour,ISettingsValues
         }
 
         // 5. Riordina listOfFloatValuesSetByUser in base ai nomi 
-        listOfFloatValuesSetByUser = 
-            new List<FloatValueToSetByUser>(listOfFloatValuesSetByUser)
+        listOfFloatValuesSetByUser = listOfFloatValuesSetByUser
                 .OrderBy(e => e.inputFloatValueToSave.valueName.Replace(" ", "")).ToList();
         
         //riorodino anche listOfCurrentInputSettingsFloatValue perche piu in la si fa il confronto 
         //e si effettua un setting del valore all indice della lista
-        listOfCurrentInputSettingsFloatValue = 
-            new List<SettingsFloatValue>(listOfCurrentInputSettingsFloatValue)
+        listOfCurrentInputSettingsFloatValue = listOfCurrentInputSettingsFloatValue
                 .OrderBy(e => e.valueName.Replace(" ", "")).ToList();
     }
     

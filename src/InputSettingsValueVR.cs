@@ -89,14 +89,12 @@ public class InputSettingsValueVR : MonoBehaviour, ISettingsValues
         }
 
         // 5. Riordina listOfFloatValuesSetByUser in base ai nomi 
-        listOfFloatValuesSetByUser =
-            new List<VrFloatValueToSetByUser>(listOfFloatValuesSetByUser)
+        listOfFloatValuesSetByUser = listOfFloatValuesSetByUser
                 .OrderBy(e => e.inputFloatValueToSave.valueName.Replace(" ", "")).ToList();
 
         //riorodino anche listOfCurrentInputSettingsFloatValue perche piu in la si fa il confronto 
         //e si effettua un setting del valore all indice della lista
-        listOfCurrentInputSettingsFloatValue =
-            new List<SettingsFloatValue>(listOfCurrentInputSettingsFloatValue)
+        listOfCurrentInputSettingsFloatValue = listOfCurrentInputSettingsFloatValue
                 .OrderBy(e => e.valueName.Replace(" ", "")).ToList();
     }
     /// <summary>

@@ -10,7 +10,7 @@ using UnityEngine;
 public class PoolingSystem : MonoBehaviour
 {
     private Dictionary<GameObject, Pool> pools = new Dictionary<GameObject, Pool>();
-    private Dictionary<GameObject, int> activeObjectCount = new Dictionary<GameObject, int>(); // 🔹 Memorizza quanti oggetti sono attivi
+    private Dictionary<GameObject, int> activeObjectCount = new Dictionary<GameObject, int>(); // Memorizza quanti oggetti sono attivi
 
     private class Pool
     {
@@ -37,7 +37,7 @@ public class PoolingSystem : MonoBehaviour
 
         Pool pool = new Pool(container);
         pools[prefab] = pool;
-        activeObjectCount[prefab] = 0; // 🔹 Inizializza il contatore
+        activeObjectCount[prefab] = 0; // Inizializza il contatore
 
         for (int i = 0; i < initialSize; i++)
         {
@@ -90,7 +90,7 @@ public class PoolingSystem : MonoBehaviour
         }
 
         obj.SetActive(true);
-        activeObjectCount[prefab]++; // 🔹 Aumenta il numero di oggetti attivi
+        activeObjectCount[prefab]++; // Aumenta il numero di oggetti attivi
         return obj;
     }
 
@@ -108,7 +108,7 @@ public class PoolingSystem : MonoBehaviour
         }
 
         GameObject obj = null;
-        Transform poolContainer = pools[prefab].container; // 🔹 Evita chiamate ripetute a pools[prefab].container
+        Transform poolContainer = pools[prefab].container; // Evita chiamate ripetute a pools[prefab].container
 
         // Only children still under the container are found. Objects moved under a target's parent
         // are never seen here.
@@ -144,7 +144,7 @@ public class PoolingSystem : MonoBehaviour
         }
 
         obj.SetActive(true);
-        activeObjectCount[prefab]++; // 🔹 Aumenta il numero di oggetti attivi
+        activeObjectCount[prefab]++; // Aumenta il numero di oggetti attivi
         return obj;
     }
 
@@ -170,7 +170,7 @@ public class PoolingSystem : MonoBehaviour
             pools[prefab].poolQueue.Enqueue(obj);
         }
 
-        activeObjectCount[prefab]--; // 🔹 Diminuisce il numero di oggetti attivi
+        activeObjectCount[prefab]--; // Diminuisce il numero di oggetti attivi
     }
 
     /// <summary>
@@ -194,7 +194,7 @@ public class PoolingSystem : MonoBehaviour
         }
 
         pools.Remove(prefab);
-        activeObjectCount.Remove(prefab); // 🔹 Elimina anche il contatore
+        activeObjectCount.Remove(prefab); // Elimina anche il contatore
     }
 
     public void ClearAllPools()
@@ -211,11 +211,11 @@ public class PoolingSystem : MonoBehaviour
         }
 
         pools.Clear();
-        activeObjectCount.Clear(); // 🔹 Pulisce anche i contatori
+        activeObjectCount.Clear(); // Pulisce anche i contatori
     }
 
     private void OnDestroy()
     {
-        ClearAllPools(); // 🔹 Assicura la distruzione di tutti i pool
+        ClearAllPools(); // Assicura la distruzione di tutti i pool
     }
 }

@@ -38,7 +38,7 @@ public class Reposition : MonoBehaviour
                 playerMovement.DelayPlayerMovement();
             }
             objToReposition.objectToRepositionT.position = objToReposition.startSpot.position;
-            objToReposition.objectToRepositionT.transform.rotation = objToReposition.startSpot.rotation;
+            objToReposition.objectToRepositionT.rotation = objToReposition.startSpot.rotation;
         }
     }
 

@@ -520,7 +520,7 @@ public class SceneManager : MonoBehaviour
 
         // IsNullOrWhiteSpace already covers the empty string, so the Equals check adds nothing;
         // the result tells the world canvas whether to show text UI.
-        bool textIsEmpty = string.IsNullOrWhiteSpace(vboTextScrollView.text) || vboTextScrollView.text.Equals(string.Empty) ? true : false;
+        bool textIsEmpty = string.IsNullOrWhiteSpace(vboTextScrollView.text) || vboTextScrollView.text.Equals(string.Empty);
         toggleWorldCanvas.isTextEmpty = textIsEmpty;
         toggleWorldCanvas.UpdateUIBasedOnText();
         fontSizeController.UpdateButtonsByMiddleState();

@@ -22,7 +22,7 @@ public class SphereRotator : MonoBehaviour
     public void ResetRotation()
     {
         isRotating = false;
-        transform.rotation = Quaternion.Euler(0,0,0);
+        transform.rotation = Quaternion.identity;
     }
 
 }

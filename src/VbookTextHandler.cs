@@ -220,12 +220,11 @@ public class VbookTextHandler : MonoBehaviour
     private IEnumerator ScrollToBottom()
     {
         RectTransform content = vbookScrollRect.content;
-        ScrollRect scrollRect = vbookScrollRect;
 
         while (isScrolling)
         {
             float currentHeight = content.rect.height;
-            float viewportHeight = scrollRect.viewport.rect.height;
+            float viewportHeight = vbookScrollRect.viewport.rect.height;
             float targetPositionY = currentHeight - viewportHeight;
 
             // Waits in half-second steps while content is no taller than the viewport, as there is

@@ -51,7 +51,6 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
         // imposta le variabili attuali relative al background del libro con quelle caricate all'apertura dell'applicazione che andiamo a salvare al click del bottone save
         canvasBackGroundCurrentValues = SaverLoaderSettings.settings.vbookTextSettings.canvasBackGroundCurrentValuesSettingsSaved;
 
-        listOfCurrentVbookTextSettingsValue = new List<SettingsStringValue>();
         listOfCurrentVbookTextSettingsValue = SaverLoaderSettings.settings.vbookTextSettings.listOfCurrentVbookTextSettingValueSaved;
 
         AppPlatform currentPlatform = fileManagersDataSO.currentPlatform;
@@ -76,8 +75,8 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
     /// </summary>
     private void NormalizeAndSyncSettings()
     {
-        // 🔠 Normalizza i nomi in listOfCurrentVbookTextSettingsValue (per confronto)
-        // --- STEP 1: Pulisce duplicati e spazi per il confronto
+        // Normalizza i nomi in listOfCurrentVbookTextSettingsValue (per confronto)
+        // Pulisce duplicati e spazi per il confronto
         listOfCurrentVbookTextSettingsValue = listOfCurrentVbookTextSettingsValue
             .GroupBy(x => x.valueName.Replace(" ", "").Trim())
             .Select(g => g.First()) // prendiamo solo una copia per ciascun nome normalizzato
@@ -105,12 +104,12 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
             }
         }
 
-        // ✅ Riordina per nome (senza spazi) entrambe le liste
-        listOfVbookTextValuesSetByUser = new List<VbookTextValueToSetByUser>(listOfVbookTextValuesSetByUser)
+        // Riordina per nome (senza spazi) entrambe le liste
+        listOfVbookTextValuesSetByUser = listOfVbookTextValuesSetByUser
             .OrderBy(e => e.vbookTextValueToSave.valueName.Replace(" ", ""))
             .ToList();
 
-        listOfCurrentVbookTextSettingsValue = new List<SettingsStringValue>(listOfCurrentVbookTextSettingsValue)
+        listOfCurrentVbookTextSettingsValue = listOfCurrentVbookTextSettingsValue
             .OrderBy(e => e.valueName.Replace(" ", ""))
             .ToList();
     }
@@ -202,7 +201,7 @@ public class VbookTextSettings : MonoBehaviour, ISettingsValues
         float max = vbookTextValueToSetByUser.maxValue;
         float current = StringUtilities.FromStringToFloat(vbookTextSettingsValueSaved.value, min);
 
-        float valueConfig = StringUtilities.FromStringToFloat(vbookTextValueToSetByUser.vbookTextValueToSave.value, (float)vbookTextValueToSetByUser.minValue);
+        float valueConfig = StringUtilities.FromStringToFloat(vbookTextValueToSetByUser.vbookTextValueToSave.value, min);
 
         current = GenericUtilities.GetValidOrDefault(current, min, max, valueConfig);
 

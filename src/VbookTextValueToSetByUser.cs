@@ -15,8 +15,8 @@ public class VbookTextValueToSetByUser
     public TypeOfUiElementVbookTextSettings typeOfUiElementVbookTextSettings;
 
     /// <summary>
-    /// For sliders this list must still be non-empty, because menu building stops at the first
-    /// entry with no options.
+    /// A dropdown needs options here or in the appearance data, because menu building stops at the
+    /// first dropdown with none.
     /// </summary>
     public List<string> dropdownOptions;
 

@@ -114,7 +114,7 @@ public class VideoManager : MonoBehaviour
             return;
         }
 
-        // 1) Prepara un file temporaneo in modo asincrono
+        // Prepara un file temporaneo in modo asincrono
         string tempVideoFolder = Path.Combine(Application.temporaryCachePath, "VideoFiles");
 
         // Se la cartella non esiste, creala
@@ -134,7 +134,7 @@ public class VideoManager : MonoBehaviour
             int chunkSize = 1024 * 1024; // Definisci la dimensione del chunk
             await FileUtilities.WriteFileInChunksAsync(filePath, decryptedBytes, chunkSize);
 
-            // 2) Preleva dal pool un GameObject con il VideoPlayer
+            // Preleva dal pool un GameObject con il VideoPlayer
             GameObject videoPlayerGO = poolingSystem.GetObject(videoPlayerPrefab);
 
             // When the pool yields nothing, the method returns here and the finally block still
@@ -157,7 +157,7 @@ public class VideoManager : MonoBehaviour
             // leaves it in the list that gets stopped and cleaned up.
             videoPlayerControllers.Add(videoController);
 
-            // 3) Imposta l’URL e prepara
+            // Imposta l’URL e prepara
             videoController.urlPath = "file://" + filePath; // 'file://' per caricare da path assoluto
             videoController.videoPlayer.url = videoController.urlPath;
 
@@ -178,7 +178,7 @@ public class VideoManager : MonoBehaviour
             // Imposta la RenderTexture sul materiale per il display del video
             videoController.quadRenderer.material.mainTexture = renderTexture;
 
-            // 5) Attiva il GO e posiziona/ruota come si faceva per l’immagine
+            // Attiva il GO e posiziona/ruota come si faceva per l’immagine
             if (!videoPlayerGO.activeInHierarchy)
             {
                 videoPlayerGO.SetActive(true);
@@ -197,7 +197,7 @@ public class VideoManager : MonoBehaviour
                 videoPlayerGO.transform.rotation = Quaternion.LookRotation(direction);
             }
 
-            // 6) Avvia il preparing e attendi che finisca
+            // Avvia il preparing e attendi che finisca
             videoController.isPreparing = true;
             // Once prepared, the player plays from the file, so it stays until its screen is
             // returned to the pool.
@@ -214,7 +214,7 @@ public class VideoManager : MonoBehaviour
         }
         finally
         {
-            // 7) Eliminiamo il file temporaneo, if no screen plays from it
+            // Eliminiamo il file temporaneo, if no screen plays from it
             if (!isPrepared && File.Exists(filePath))
             {
                 File.Delete(filePath);
