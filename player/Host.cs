@@ -31,7 +31,7 @@ public sealed class Host
     }
 
     public VBookScene Scene { get; }
-    public bool Quitted { get; private set; }
+    public bool HasQuit { get; private set; }
     double Now => clock.Elapsed.TotalSeconds;
 
     /// <summary>Runs the first frame (Start) and gives the application the focus.</summary>
@@ -46,14 +46,14 @@ public sealed class Host
         var now = Now;
         Engine.Frame((float)Math.Max(0.001, now - lastFrame));
         lastFrame = now;
-        if (Engine.QuitRequested && !Quitted) Quit();
+        if (Engine.QuitRequested && !HasQuit) Quit();
         Thread.Sleep(frameMillis);
     }
 
     public void Run(double seconds)
     {
         var end = Now + seconds;
-        do Frame(); while (Now < end && !Quitted);
+        do Frame(); while (Now < end && !HasQuit);
     }
 
     public bool RunUntil(Func<bool> condition, double timeoutSeconds = 10)
@@ -61,7 +61,7 @@ public sealed class Host
         var end = Now + timeoutSeconds;
         while (!condition())
         {
-            if (Now > end || Quitted) return false;
+            if (Now > end || HasQuit) return false;
             Frame();
         }
         return true;
@@ -70,8 +70,8 @@ public sealed class Host
     /// <summary>Sends OnApplicationQuit, then lets the quit handlers' work finish.</summary>
     public void Quit()
     {
-        if (Quitted) return;
-        Quitted = true;
+        if (HasQuit) return;
+        HasQuit = true;
         Engine.Broadcast("OnApplicationQuit");
         var end = Now + 2;
         for (int idle = 0; idle < 10 && Now < end;)

@@ -63,7 +63,7 @@ public static class Program
             lines.CompleteAdding();
         }) { IsBackground = true }.Start();
 
-        while (!host.Quitted)
+        while (!host.HasQuit)
         {
             if (lines.TryTake(out var line))
             {

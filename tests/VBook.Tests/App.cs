@@ -126,7 +126,7 @@ public sealed class App : IDisposable
 
     public void Dispose()
     {
-        if (!Host.Quitted) Host.Quit();
+        if (!Host.HasQuit) Host.Quit();
         ResetStatics();
     }
 

@@ -120,7 +120,7 @@ public class HelperTests
         Assert.Equal("Are you sure you want to close the app and end your reading session?", app.Text("MessagePanel/Message"));
         app.Do("click YesButton");
 
-        Assert.True(app.Host.Quitted);
+        Assert.True(app.Host.HasQuit);
         Assert.True(Directory.GetFiles(temp, "block_*").Length >= 1);
         Assert.Empty(Directory.GetFiles(Application.temporaryCachePath));
         Assert.False(PlayerPrefs.HasKey(app.Scene.Api.AUTHTOKENkey));
